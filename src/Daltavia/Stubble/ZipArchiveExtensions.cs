@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Syvidor.Daltavia.Stubble.Common;
 
 namespace Syvidor.Daltavia.Stubble
 {

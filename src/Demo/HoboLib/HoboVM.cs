@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
-using Syvidor.Demo.HoboLib.Intercom;
-using Syvidor.Demo.HoboLib.Resources;
 using Syvidor.Demo.HoboLib.Gpu;
 using Syvidor.Demo.HoboLib.Loaders;
 using OpenGL;

@@ -1,4 +1,3 @@
-using Syvidor.Daltavia.Stubble.Nodes;
 using System.Linq;
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using Syvidor.Daltavia.Stubble.Nodes;
 using System;
 using System.Linq;
 using System.Text;

@@ -1,4 +1,3 @@
-using Syvidor.Demo.HoboLib.Rendering;
 using Syvidor.Demo.HoboLib.Gpu;
 
 namespace Syvidor.Demo.HoboLib.Filters

@@ -1,4 +1,3 @@
-using Syvidor.Demo.HoboLib.Rendering;
 
 namespace Syvidor.Demo.HoboLib.Filters
 {

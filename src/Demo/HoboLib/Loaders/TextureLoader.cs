@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 
 using Syvidor.Demo.HoboLib.Gpu;
-using Syvidor.Demo.HoboLib.Io;
 
 namespace Syvidor.Demo.HoboLib.Loaders
 {
