@@ -40,7 +40,7 @@ namespace Syvidor.Daltavia.Stubble.ExtensionPoints
 
 		public void OnFileChanged(string filePath) => RunHandlersFor(EventType.OnFileChanged, filePath);
 
-		public void OnGraphsSuspending(IGraphIntrospection[] graphs) => RunHandlersFor(EventType.OnGraphsSuspending, graphs);
+		public void OnGraphsSuspending(IGraphIntrospection[] graphs) => RunHandlersFor(EventType.OnGraphsSuspending, (object)graphs);
 
 		private void CallAnyHandlerOf(object hookObj, EventType type, params object[] arguments)
 		{

@@ -60,7 +60,10 @@ namespace Syvidor.Daltavia.Stubble.Loading
             // flight. Example: 8 cores allow 16 at once.
             var scheduler =
                 new ConcurrentExclusiveSchedulerPair(TaskScheduler.Default, Environment.ProcessorCount * 2).ConcurrentScheduler;
-            return Task.WhenAll(_tasks.Select(tf =>
+            var tasks = new List<Func<LoadingContext, Task>>();
+            while (_tasks.TryTake(out var task))
+                tasks.Add(task);
+            return Task.WhenAll(tasks.Select(tf =>
                 Task.Factory.StartNew(async () =>
                 {
                     await tf.Invoke(context);
