@@ -66,6 +66,13 @@ namespace Syvidor.Demo.HoboLib
 
         ObjectID = 70,
         PrefixMatrix = 71,
-        KaiserFix = 72
+        KaiserFix = 72,
+
+        /// <summary>
+        /// The filters' shaders share these locations with the scene's.
+        /// </summary>
+        ColorSampler = 0,
+        ViewportWidth = 10,
+        ViewportHeight = 11
     }
 }

@@ -23,11 +23,11 @@ namespace Syvidor.Demo.HoboLib
                 // Angle runs from the top pole (0) to the bottom pole (PI). y is used as the ring
                 // radius and distFromMid as the ring height, so section 1 gives radius 0.5 at
                 // height about 0.866.
-                float y = (float)Math.Sin((section * Math.PI) / 6.0f);
-                float y2 = (float)Math.Sin(((section + 1) * Math.PI) / 6.0f);
+                float y = (float)System.Math.Sin((section * System.Math.PI) / 6.0f);
+                float y2 = (float)System.Math.Sin(((section + 1) * System.Math.PI) / 6.0f);
 
-                float distFromMid = (float)Math.Cos((section * Math.PI) / 6.0f);
-                float distFromMid2 = (float)Math.Cos(((section + 1) * Math.PI) / 6.0f);
+                float distFromMid = (float)System.Math.Cos((section * System.Math.PI) / 6.0f);
+                float distFromMid2 = (float)System.Math.Cos(((section + 1) * System.Math.PI) / 6.0f);
 
                 // A tolerance instead of == 0, because sin(PI) in double is about 1.2e-16, not
                 // zero. Only section 0 takes this branch: a fan from the apex at height 1 down to
@@ -36,13 +36,13 @@ namespace Syvidor.Demo.HoboLib
                 {
                     for (int i = 0; i < 12; i++)
                     {
-                        float x = (float)Math.Sin((i * 2 * Math.PI) / 12.0f) * y2;
-                        float z = (float)Math.Cos((i * 2 * Math.PI) / 12.0f) * y2;
+                        float x = (float)System.Math.Sin((i * 2 * System.Math.PI) / 12.0f) * y2;
+                        float z = (float)System.Math.Cos((i * 2 * System.Math.PI) / 12.0f) * y2;
 
                         // At i = 11 the angle reaches 2*PI, which closes the ring onto the first
                         // segment.
-                        float x2 = (float)Math.Sin(((i + 1) * 2 * Math.PI) / 12.0f) * y2;
-                        float z2 = (float)Math.Cos(((i + 1) * 2 * Math.PI) / 12.0f) * y2;
+                        float x2 = (float)System.Math.Sin(((i + 1) * 2 * System.Math.PI) / 12.0f) * y2;
+                        float z2 = (float)System.Math.Cos(((i + 1) * 2 * System.Math.PI) / 12.0f) * y2;
 
                         vertices.Add(x); vertices.Add(distFromMid2); vertices.Add(z);
                         vertices.Add(0.0f); vertices.Add(distFromMid); vertices.Add(0.0f);
@@ -53,11 +53,11 @@ namespace Syvidor.Demo.HoboLib
                 {
                     for (int i = 0; i < 12; i++)
                     {
-                        float x = (float)Math.Sin((i * 2 * Math.PI) / 12.0f) * y;
-                        float z = (float)Math.Cos((i * 2 * Math.PI) / 12.0f) * y;
+                        float x = (float)System.Math.Sin((i * 2 * System.Math.PI) / 12.0f) * y;
+                        float z = (float)System.Math.Cos((i * 2 * System.Math.PI) / 12.0f) * y;
 
-                        float x2 = (float)Math.Sin(((i + 1) * 2 * Math.PI) / 12.0f) * y;
-                        float z2 = (float)Math.Cos(((i + 1) * 2 * Math.PI) / 12.0f) * y;
+                        float x2 = (float)System.Math.Sin(((i + 1) * 2 * System.Math.PI) / 12.0f) * y;
+                        float z2 = (float)System.Math.Cos(((i + 1) * 2 * System.Math.PI) / 12.0f) * y;
 
                         vertices.Add(0.0f); vertices.Add(distFromMid2); vertices.Add(0.0f);
                         vertices.Add(x); vertices.Add(distFromMid); vertices.Add(z);
@@ -68,17 +68,17 @@ namespace Syvidor.Demo.HoboLib
                 {
                     for (int i = 0; i < 12; i++)
                     {
-                        float x = (float)Math.Sin((i * 2 * Math.PI) / 12.0f) * y;
-                        float z = (float)Math.Cos((i * 2 * Math.PI) / 12.0f) * y;
+                        float x = (float)System.Math.Sin((i * 2 * System.Math.PI) / 12.0f) * y;
+                        float z = (float)System.Math.Cos((i * 2 * System.Math.PI) / 12.0f) * y;
 
-                        float x2 = (float)Math.Sin(((i + 1) * 2 * Math.PI) / 12.0f) * y;
-                        float z2 = (float)Math.Cos(((i + 1) * 2 * Math.PI) / 12.0f) * y;
+                        float x2 = (float)System.Math.Sin(((i + 1) * 2 * System.Math.PI) / 12.0f) * y;
+                        float z2 = (float)System.Math.Cos(((i + 1) * 2 * System.Math.PI) / 12.0f) * y;
 
-                        float x3 = (float)Math.Sin((i * 2 * Math.PI) / 12.0f) * y2;
-                        float z3 = (float)Math.Cos((i * 2 * Math.PI) / 12.0f) * y2;
+                        float x3 = (float)System.Math.Sin((i * 2 * System.Math.PI) / 12.0f) * y2;
+                        float z3 = (float)System.Math.Cos((i * 2 * System.Math.PI) / 12.0f) * y2;
 
-                        float x4 = (float)Math.Sin(((i + 1) * 2 * Math.PI) / 12.0f) * y2;
-                        float z4 = (float)Math.Cos(((i + 1) * 2 * Math.PI) / 12.0f) * y2;
+                        float x4 = (float)System.Math.Sin(((i + 1) * 2 * System.Math.PI) / 12.0f) * y2;
+                        float z4 = (float)System.Math.Cos(((i + 1) * 2 * System.Math.PI) / 12.0f) * y2;
 
                         // Each segment is a quad between the two rings, split into two triangles
                         // that share the (x3, z3)-(x2, z2) diagonal.

@@ -92,11 +92,10 @@ namespace Syvidor.Daltavia.Stubble.Loading
 
         private void GetByteData(string path, TaskCompletionSource<byte[]> tcs)
         {
-            using var tracingScope = _tracer.TraceDuration(path, "IO")
-                .WithArgument("size", _fileSystem.GetSizeInBytes(path));
-
             try
             {
+                using var tracingScope = _tracer.TraceDuration(path, "IO")
+                    .WithArgument("size", _fileSystem.GetSizeInBytes(path));
                 var data = _fileSystem.GetDataStream(path);
                 if (data == null) throw new ArgumentException($"Could not find file '{path}'.");
                 var bytes = data.ReadAllBytesAndDispose();

@@ -125,7 +125,7 @@ namespace Syvidor.Demo.HoboLib.Loaders
 
                 // Exponent 129 gives a shift of -7 and a factor of 1/128, so a mantissa of 128
                 // becomes 1.0. Exponent 0 is reserved for black and is handled below.
-                float factor = (float)Math.Pow(2.0, shift);
+                float factor = (float)System.Math.Pow(2.0, shift);
                 output[oidx + 0] = r * factor;
                 output[oidx + 1] = g * factor;
                 output[oidx + 2] = b * factor;

@@ -13,7 +13,7 @@ namespace Syvidor.Demo.HoboLib.Threads
         public ThreadedTaskRunner()
         {
             // The scheduler is sized by the processor count, with a minimum of 1.
-            LimitedScheduler tasksched = new LimitedScheduler(Math.Max(1, Environment.ProcessorCount));
+            LimitedScheduler tasksched = new LimitedScheduler(System.Math.Max(1, Environment.ProcessorCount));
             _taskfactory = new TaskFactory(tasksched);
         }
 
