@@ -3,10 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Syvidor.Daltavia.Stubble.ExtensionPoints;
 using Syvidor.Daltavia.Stubble.InteropTypes;
 using Syvidor.Daltavia.Stubble.Loading;
 using Syvidor.Daltavia.Stubble.Playback;
+using Syvidor.Daltavia.Stubble.Playback.Models;
 using Syvidor.Daltavia.Stubble.Runtime;
 using Syvidor.Daltavia.Stubble.Scripting;
 using Syvidor.Daltavia.Stubble.Synchronization;
@@ -22,7 +24,6 @@ namespace Syvidor.Daltavia.Stubble
         internal const string LuaExportPath = "demo.lua";
         internal const string ModelExportPath = "demo.json";
 
-        private readonly DemoArguments _arguments;
         private readonly IFileSystem _fileSystem;
         private readonly ActionQueue _preFrameActions = new ActionQueue();
         private readonly Stopwatch _demoClock = new Stopwatch();
@@ -40,7 +41,7 @@ namespace Syvidor.Daltavia.Stubble
         /// False while a tool hosts the player: the demo then keeps running past its end.
         /// </summary>
         public bool CanShutdown => PlatformUserData.daltavia == null;
-        public int EncoderFps => _arguments.EncoderFps;
+        public int EncoderFps => Arguments.EncoderFps;
         public float RenderWidth => PlatformUserData.render_resolution.x;
         public float RenderHeight => PlatformUserData.render_resolution.y;
 
@@ -52,7 +53,7 @@ namespace Syvidor.Daltavia.Stubble
         {
             get
             {
-                if (_arguments.RenderToVideo)
+                if (Arguments.RenderToVideo)
                     return _time;
                 return AudioManager.IsStreamValid ? AudioManager.StreamPositionInSeconds : _demoClock.Elapsed.TotalSeconds;
             }
@@ -63,6 +64,7 @@ namespace Syvidor.Daltavia.Stubble
             }
         }
 
+        internal DemoArguments Arguments { get; }
         internal LoadingManager LoadingManager { get; }
         internal ResourceLoaders ResourceLoaders { get; }
         internal LifeCycleEvents LifeCycleEvents { get; }
@@ -73,7 +75,7 @@ namespace Syvidor.Daltavia.Stubble
         internal DemoPlayer(DemoArguments arguments, IFileSystem fileSystem, ILog log, PlatformUserData platform, IntPtr windowHandle)
         {
             Instance = this;
-            _arguments = arguments;
+            Arguments = arguments;
             _fileSystem = fileSystem;
             Log = log;
             PlatformUserData = platform;
@@ -113,9 +115,12 @@ namespace Syvidor.Daltavia.Stubble
         /// </summary>
         internal IDemoProcessor CreateProcessor()
         {
+            if (!ExistsStream(LuaExportPath))
+                return new SequenceDemoProcessor(this, JsonConvert.DeserializeObject<DemoModel>(GetStream(ModelExportPath).ReadAllTextAndDispose()));
+
             var scriptManager = new ScriptManager(this);
             scriptManager.RunCode(GetStream(LuaExportPath).ReadAllTextAndDispose(), LuaExportPath);
-            return new LuaDemoProcessor(scriptManager, LoadingManager, Log, _arguments);
+            return new LuaDemoProcessor(scriptManager, LoadingManager, Log, Arguments);
         }
 
         /// <summary>
@@ -159,7 +164,7 @@ namespace Syvidor.Daltavia.Stubble
             // Resources queued from now on load at once.
             LoadingManager.ProcessAddedTasksImmediately = true;
             _demoClock.Start();
-            if (!_arguments.RenderToVideo && AudioManager.IsStreamValid)
+            if (!Arguments.RenderToVideo && AudioManager.IsStreamValid)
                 AudioManager.IsPlaying = true;
         }
 

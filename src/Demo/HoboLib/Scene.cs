@@ -15,7 +15,7 @@ namespace Syvidor.Demo.HoboLib {
 	/// index, and ParentId, ObjectID and buffer slots all use that index. A parent must come before
 	/// its children, with each subtree laid out contiguously after its root.
 	/// </summary>
-	public class Scene : BaseDisposable {
+	public class Scene : BaseDisposable, ISuspendable {
 		SkyObject _sky;
 		Camera _camera;
 		StageObject _stage;
