@@ -8,12 +8,13 @@ namespace Syvidor.Daltavia.Stubble
 {
     /// <summary>
     /// Writes each rendered frame as DIR/frame_000000.png, … and the audio samples handed to it
-    /// as DIR/audio.wav (16-bit PCM).
+    /// for those frames as DIR/audio.wav (16-bit PCM).
     /// </summary>
     internal class VideoEncoder
     {
         private readonly string _directory;
         private readonly MemoryStream _samples = new MemoryStream();
+        private byte[] _frameSamples = new byte[0];
         private int _frameIndex;
 
         public VideoEncoder(string directory)
@@ -22,11 +23,13 @@ namespace Syvidor.Daltavia.Stubble
             Directory.CreateDirectory(directory);
         }
 
+        /// <summary>
+        /// The samples of the frame to come: they are kept when that frame is encoded.
+        /// </summary>
         public void AddSamples(short[] samples)
         {
-            var bytes = new byte[samples.Length * sizeof(short)];
-            Buffer.BlockCopy(samples, 0, bytes, 0, bytes.Length);
-            _samples.Write(bytes, 0, bytes.Length);
+            _frameSamples = new byte[samples.Length * sizeof(short)];
+            Buffer.BlockCopy(samples, 0, _frameSamples, 0, _frameSamples.Length);
         }
 
         /// <summary>
@@ -44,6 +47,9 @@ namespace Syvidor.Daltavia.Stubble
                 bitmap.RotateFlip(RotateFlipType.RotateNoneFlipY);
                 bitmap.Save(Path.Combine(_directory, $"frame_{_frameIndex++:000000}.png"), ImageFormat.Png);
             }
+
+            _samples.Write(_frameSamples, 0, _frameSamples.Length);
+            _frameSamples = new byte[0];
         }
 
         public void WriteAudio(int channels, int frequency)

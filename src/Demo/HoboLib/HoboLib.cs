@@ -98,7 +98,7 @@ namespace Syvidor.Demo.HoboLib
 		{
 			get
 			{
-				return ImageLoader.SupportedBitmapExtensions;
+				return ImageLoader.SupportedBitmapExtensions.Concat(new[] { "hdr" }).ToArray();
 			}
 		}
 
