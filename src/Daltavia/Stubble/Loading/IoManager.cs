@@ -80,9 +80,9 @@ namespace Syvidor.Daltavia.Stubble.Loading
             var tcs = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
             if (_dataCache.TryAdd(path, tcs.Task))
             {
-                AddIoAction(() => GetByteData(path, tcs));
                 // Counted only when newly queued; cache hits do not count.
                 Interlocked.Increment(ref _totalRequests);
+                AddIoAction(() => GetByteData(path, tcs));
                 return tcs.Task;
             }
 

@@ -62,12 +62,12 @@ float focusfar = focuscenter+focusrange;
 float defocusnear = focusnear-defocusrange;
 float defocusfar = focusfar+defocusrange;
 float get_depth(vec2 tc) {
-    float dsample = texture2D(depth, tc).r;
+    float dsample = texture(depth, tc).r;
     float z = (2. * znear) / (zfar + znear - dsample * (zfar - znear));
     return z * (zfar - znear) + znear;
 }
 void main() {
-    vec3 sum = texture2D(color, uv).rgb;
+    vec3 sum = texture(color, uv).rgb;
     float wsum = 1.;
     float x,y;
     vec2 range = vec2(size/1024., size*aspect/1024.);
@@ -82,7 +82,7 @@ void main() {
             float depths = get_depth(tc);
             float scls = (1 - smoothstep(defocusnear, focusnear, depths) * (1. - smoothstep(focusfar, defocusfar, depths))) * size / 1024.0;
             if (ll < scls && ((depths < focusnear) || (depthc > focusfar))) {
-                sum += texture2D(color, tc).rgb;
+                sum += texture(color, tc).rgb;
                 wsum += 1.;
             }
         }

@@ -39,7 +39,7 @@ void main() {
     vec2 range = hsize*inv_resolution;
     for (y=uv.y-range.y; y <= uv.y+range.y; y+=inv_resolution.y) {
         for (x=uv.x-range.x; x <= uv.x+range.x; x+=inv_resolution.x) {
-            sum += texture2D(color, vec2(x,y));
+            sum += texture(color, vec2(x,y));
             wsum += 1.;
         }
     }

@@ -45,7 +45,7 @@ vec3 filmic(vec3 x){
     return clamp((x*(a*x+b))/(x*(c*x+d)+e),0,1);
 }
 void main() {
-    vec4 col = texture2D(color, uv);
+    vec4 col = texture(color, uv);
     col.rgb = filmic(max(exposure * col.rgb + offset, vec3(0)));
     out_col = vec4(pow(col.rgb, vec3(1.0/2.2)), col.a);
 }";

@@ -43,8 +43,8 @@ layout(location=21) uniform float scale2;
 in vec2 uv;
 layout(location=0) out vec4 out_col;
 void main() {
-    vec4 col = texture2D(color, uv);
-    vec4 col2 = texture2D(color2, uv);
+    vec4 col = texture(color, uv);
+    vec4 col2 = texture(color2, uv);
     out_col = col*scale + col2*scale2;
 }";
     }

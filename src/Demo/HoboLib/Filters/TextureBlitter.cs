@@ -20,7 +20,7 @@ layout(location=11) uniform int height;
 in vec2 uv;
 layout(location=0) out vec4 out_col;
 void main() {
-    out_col = texture2D(color, uv);
+    out_col = texture(color, uv);
 }";
     }
 }

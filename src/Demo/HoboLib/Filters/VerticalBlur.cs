@@ -41,14 +41,14 @@ void main() {
     for (tap=limit-inv_resolution.y; tap>0; tap-=inv_resolution.y) {
         float wgt = smoothstep(limit, 0, tap);
         vec2 uvt = uv - vec2(0, tap);
-        sum.rgb += wgt * clamp(texture2D(color, uvt).rgb, 0, 1);
+        sum.rgb += wgt * clamp(texture(color, uvt).rgb, 0, 1);
         wsum += wgt;
     }
-    sum += clamp(texture2D(color, uv), 0, 1);
+    sum += clamp(texture(color, uv), 0, 1);
     for (tap=inv_resolution.y; tap<limit; tap+=inv_resolution.y) {
         float wgt = smoothstep(limit, 0, tap);
         vec2 uvt = uv + vec2(0, tap);
-        sum.rgb += wgt * clamp(texture2D(color, uvt).rgb, 0, 1);
+        sum.rgb += wgt * clamp(texture(color, uvt).rgb, 0, 1);
         wsum += wgt;
     }
     out_col = vec4(sum.rgb / wsum, sum.a);
