@@ -64,7 +64,8 @@ namespace Syvidor.Demo
 
         /// <summary>
         /// Shifting each uint right by 8 drops alpha and leaves 0x00RRGGBB, the layout
-        /// Format32bppRgb expects.
+        /// Format32bppRgb expects; the top byte is set to opaque, since Mono's GDI+ keeps it as
+        /// alpha when saving.
         /// </summary>
         private unsafe static void RemoveAlphaChannelFrom(IntPtr buffer, uint numPixels)
         {
@@ -72,7 +73,7 @@ namespace Syvidor.Demo
 
             for (uint i = 0; i < numPixels; ++i)
             {
-                (*data) = (*data) >> 8;
+                (*data) = ((*data) >> 8) | 0xFF000000;
                 data += 1;
             }
         }
@@ -80,7 +81,10 @@ namespace Syvidor.Demo
         private static Bitmap CreateBitmapFrom(IntPtr buffer, int width, int height)
         {
             var stride = 4 * width;
-            var bmp = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, buffer);
+            // A copy, since the caller frees the buffer.
+            Bitmap bmp;
+            using (var view = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, buffer))
+                bmp = new Bitmap(view);
 
             // flip it upside down because GL rows start at the bottom
             bmp.RotateFlip(RotateFlipType.RotateNoneFlipY);
