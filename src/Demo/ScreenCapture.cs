@@ -84,10 +84,12 @@ namespace Syvidor.Demo
             // A copy, since the caller frees the buffer.
             Bitmap bmp;
             using (var view = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, buffer))
+            {
+                // flip it upside down because GL rows start at the bottom; the view, since Mono's
+                // GDI+ leaves a copy made with new Bitmap(image) unflipped
+                view.RotateFlip(RotateFlipType.RotateNoneFlipY);
                 bmp = new Bitmap(view);
-
-            // flip it upside down because GL rows start at the bottom
-            bmp.RotateFlip(RotateFlipType.RotateNoneFlipY);
+            }
 
             return bmp;
         }

@@ -23,6 +23,9 @@ namespace OpenGL
         [DllImport("libGL.so.1", EntryPoint = "glBindFramebuffer")]
         public static extern void BindFramebuffer(FramebufferTarget target, uint framebuffer);
 
+        [DllImport("libGL.so.1", EntryPoint = "glBindSampler")]
+        public static extern void BindSampler(uint unit, uint sampler);
+
         [DllImport("libGL.so.1", EntryPoint = "glBindTexture")]
         public static extern void BindTexture(TextureTarget target, uint texture);
 
@@ -134,6 +137,19 @@ namespace OpenGL
         [DllImport("libGL.so.1", EntryPoint = "glGenFramebuffers")]
         public static extern void GenFramebuffers(int n, [Out] uint[] framebuffers);
 
+        [DllImport("libGL.so.1", EntryPoint = "glGenSamplers")]
+        public static extern void GenSamplers(int n, [Out] uint[] samplers);
+
+        /// <summary>
+        /// One new sampler object's name, for callers that cannot pass an array (Lua).
+        /// </summary>
+        public static uint GenSampler()
+        {
+            var samplers = new uint[1];
+            GenSamplers(1, samplers);
+            return samplers[0];
+        }
+
         [DllImport("libGL.so.1", EntryPoint = "glGenTextures")]
         public static extern void GenTextures(int n, [Out] uint[] textures);
 
@@ -158,6 +174,9 @@ namespace OpenGL
         [DllImport("libGL.so.1", EntryPoint = "glGetShaderiv")]
         public static extern void GetShaderiv(uint shader, ShaderParameter pname, [Out] uint[] parameters);
 
+        [DllImport("libGL.so.1", EntryPoint = "glGetTexImage")]
+        public static extern void GetTexImage(TextureTarget target, int level, PixelFormat format, PixelType type, IntPtr pixels);
+
         [DllImport("libGL.so.1", EntryPoint = "glLinkProgram")]
         public static extern void LinkProgram(uint program);
 
@@ -166,6 +185,12 @@ namespace OpenGL
 
         [DllImport("libGL.so.1", EntryPoint = "glReadPixels")]
         public static extern void ReadPixels(int x, int y, int width, int height, PixelFormat format, DataType type, IntPtr pixels);
+
+        [DllImport("libGL.so.1", EntryPoint = "glSamplerParameteri")]
+        public static extern void SamplerParameteri(uint sampler, TextureParameterName pname, int param);
+
+        [DllImport("libGL.so.1", EntryPoint = "glScissor")]
+        public static extern void Scissor(int x, int y, int width, int height);
 
         /// <summary>
         /// length is the address of the length array; 0 (null) reads each source up to its terminator.

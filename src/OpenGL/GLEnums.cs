@@ -73,6 +73,7 @@ namespace OpenGL
         CullFace = 0x0B44,
         DepthTest = 0x0B71,
         Blend = 0x0BE2,
+        ScissorTest = 0x0C11,
         TextureCubeMapSeamless = 0x884F
     }
 

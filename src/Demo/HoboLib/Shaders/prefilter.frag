@@ -9,7 +9,9 @@ in vec3 g_direction;
 
 layout(location=0) out vec4 out_color;
 
-const uint SampleCount = 256u;
+// Few samples, each from a mip level as wide as its share of the lobe, keep it smooth and cheap
+// on a software renderer.
+const uint SampleCount = 64u;
 
 // GGX importance sampling with N = V = the direction. Each sample reads the environment mip level
 // whose texel covers about the sample's solid angle.
