@@ -6,6 +6,7 @@ using Syvidor.Daltavia.Stubble.ExtensionPoints;
 using Syvidor.Daltavia.Stubble.Playback;
 using Syvidor.Daltavia.Stubble.Playback.Models;
 using Syvidor.Daltavia.Stubble.Runtime;
+using Syvidor.Demo.HoboLib;
 using Xunit;
 
 namespace Syvidor.Tests.Player
@@ -23,19 +24,19 @@ namespace Syvidor.Tests.Player
         }
     }
 
+    public class SuspendableNode : PassNode, ISuspendable
+    {
+        public int Suspensions;
+        public void Suspend() => Suspensions++;
+    }
+
     public class PlaybackTests : IDisposable
     {
         private class Retriever : ITypeRetriever
         {
             public void RefreshState() { }
-            public Type RetrieveType(string fullTypeName) => typeof(PassNode);
-            public object CreateObjectOfType(string fullTypeName) => new PassNode();
-        }
-
-        private class SuspensionHook
-        {
-            public List<string> Suspended = new List<string>();
-            public void OnGraphsSuspending(IGraphIntrospection[] graphs) => Suspended.AddRange(graphs.Select(g => g.GraphName));
+            public Type RetrieveType(string fullTypeName) => null;
+            public object CreateObjectOfType(string fullTypeName) => fullTypeName == "Suspendable" ? new SuspendableNode() : new PassNode();
         }
 
         private class Callbacks
@@ -64,7 +65,7 @@ namespace Syvidor.Tests.Player
         private static GraphModel Graph(string name, int nodes, params FrameStepModel[] steps) => new GraphModel
         {
             Name = name,
-            Nodes = Enumerable.Range(0, nodes).Select(i => new NodeModel { Name = "n" + i, Type = "PassNode" }).ToArray(),
+            Nodes = Enumerable.Range(0, nodes).Select(i => new NodeModel { Name = "n" + i, Type = name == "short" ? "Suspendable" : "PassNode" }).ToArray(),
             FrameSteps = steps,
         };
 
@@ -149,9 +150,8 @@ namespace Syvidor.Tests.Player
         public void ItemsRunFromTheirStartUntilBeforeTheirEndAndEndingGraphsSuspendOnce()
         {
             var runners = new[] { Runner(Graph("short", 1, Step(FrameStepType.Execute, 0))), Runner(Graph("long", 1, Step(FrameStepType.Execute, 0))) };
-            var hook = new SuspensionHook();
             var events = new LifeCycleEvents(_log);
-            events.AddHook(hook);
+            events.AddHook(new ObjectActivator(_log, _log, _player.ResourceLoaders).Instantiate(typeof(HoboHooks)));
             var sequence = new SequenceRunner(new SequenceModel
             {
                 BeatsPerMinute = 90,
@@ -170,7 +170,8 @@ namespace Syvidor.Tests.Player
             Assert.Equal(90, _player.BeatsPerMinute);
             Assert.Equal(2, Node(runners[0], "n0").Seen.Count);
             Assert.Equal(3, Node(runners[1], "n0").Seen.Count);
-            Assert.Equal(new[] { "short" }, hook.Suspended);
+            Assert.Equal(1, ((SuspendableNode)Node(runners[0], "n0")).Suspensions);
+            Assert.Contains("Suspending 1 nodes in short: n0", _log.Text);
         }
     }
 }
