@@ -254,6 +254,7 @@ function stubble.run_frame()
       return true
     end
     setup_animators()
+    last_time = platform.time_s -- the demo's clock starts at 0 on its first animated frame
   end
 
   local dt = advance_clock()
