@@ -25,7 +25,7 @@ namespace Syvidor.Demo.HoboLib
 		/// The order follows the cube map faces +X, -X, +Y, -Y, +Z, -Z. The up vectors are the
 		/// usual cube map ones, so reordering or flipping them misplaces faces.
 		/// </summary>
-		Mat4[]                _viewmats = new Mat4[]{
+		internal static readonly Mat4[] _viewmats = new Mat4[]{
 				// right
 				Mat4.LookAt( Vec3.Zero(), new Vec3( 1,  0,  0), new Vec3( 0, -1,  0) ),
 				// left

@@ -36,15 +36,6 @@ namespace Syvidor.Demo.HoboLib
         const int BrdfSize = 512;
 
         static readonly Mat4 _projection = Mat4.Perspective(90f, 1f, 0.1f, 10f);
-        // Cube map face views, as in CubeMapDepthCapture.
-        static readonly Mat4[] _views = new Mat4[] {
-            Mat4.LookAt(Vec3.Zero(), new Vec3( 1,  0,  0), new Vec3(0, -1,  0)),
-            Mat4.LookAt(Vec3.Zero(), new Vec3(-1,  0,  0), new Vec3(0, -1,  0)),
-            Mat4.LookAt(Vec3.Zero(), new Vec3( 0,  1,  0), new Vec3(0,  0,  1)),
-            Mat4.LookAt(Vec3.Zero(), new Vec3( 0, -1,  0), new Vec3(0,  0, -1)),
-            Mat4.LookAt(Vec3.Zero(), new Vec3( 0,  0,  1), new Vec3(0, -1,  0)),
-            Mat4.LookAt(Vec3.Zero(), new Vec3( 0,  0, -1), new Vec3(0, -1,  0))
-        };
 
         readonly Dictionary<string, Shader> _shaders;
         FrameBuffer _framebuffer;
@@ -126,7 +117,8 @@ namespace Syvidor.Demo.HoboLib
             shader.Bind();
             shader.SetUniformI(UniformID.EnvironmentMap, 0);
             shader.SetUniformM(UniformID.ProjectionMatrix, _projection);
-            shader.SetUniformM(UniformID.ViewMatrixArray, _views);
+            // The cube map face views of CubeMapDepthCapture.
+            shader.SetUniformM(UniformID.ViewMatrixArray, CubeMapDepthCapture._viewmats);
             _cube.Bind();
             _cube.Render();
 
