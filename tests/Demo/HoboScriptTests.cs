@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
+using Syvidor.Daltavia.Stubble;
 using Syvidor.Demo.HoboLib;
+using Syvidor.Demo.HoboLib.Loaders;
+using Syvidor.Demo.HoboLib.Objects;
 using Xunit;
 
 namespace Syvidor.Tests.Demo
@@ -35,6 +39,24 @@ namespace Syvidor.Tests.Demo
             _script.ExecuteScript("\n \t\n# v 9\n  #v 8\nvt 7 7\nV 6\nv 1\n", "mesh.obj");
 
             Assert.Equal(new[] { new[] { "v", "1" } }, _calls);
+        }
+
+        [Fact]
+        public void LightOptionsAfterShadowSoftAreRead()
+        {
+            using (var folder = new TempFolder(("scene.hobo", "o light\nlight omni shadow soft 256 color 1 0 0 brightness 160 falloff inversesquare 20\n")))
+            using (new CurrentDirectoryScope(Path.Combine(Build.BinDirectory, "..", "src", "Demo")))
+            {
+                Light light = null;
+                DemoSupport.Load(context =>
+                {
+                    var loader = new HoboLoader(context, new TextureLoader());
+                    loader.Load(folder["scene.hobo"]);
+                    light = (Light)loader.Scene.GetObject("light");
+                });
+
+                Assert.Equal((256, 1f, 0f, 0f, 160f), (light.ShadowMapResolution, light.Color.X, light.Color.Y, light.Color.Z, light.Brightness));
+            }
         }
     }
 }

@@ -68,5 +68,16 @@ end")))
             Assert.Contains("missing false", lines);
             Assert.Contains("calls 3, value 7", lines);
         }
+   
+        [Fact]
+        public void LegacyExportWithoutItsLoaderIsRefused()
+        {
+            using (var demo = new TempFolder(("demo.lua", "function stubble.run_frame() return false end")))
+            {
+                var error = Assert.Throws<System.ArgumentException>(() => InProcessPlayer.Play(demo, new ListLog()));
+
+                Assert.StartsWith("The loaded script has no function called 'load_resource_and_render_loader'", error.Message);
+            }
+        }
     }
 }

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Syvidor.Daltavia.Stubble;
+using Syvidor.Daltavia.Stubble.Runtime;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -24,6 +28,37 @@ namespace Syvidor.Tests.Player
             Assert.InRange(FirstIndexOf(@"Hello from C# at 0\.[5-9]\d* and number 2\."), FirstIndexOf(@"and number 1\."), lines.Length);
             Assert.Matches(@"Greetings from C# at (\d\.\d+E-\d+|0\.[0-4]\d*)\.", lines[FirstIndexOf("Greetings")]);
             Assert.Contains("Shutting down node of type Syvidor.Demo.StringGenerator.", output);
+        }
+
+        [Fact]
+        public void ModelWithoutResourcesLeavesLoadingAndPlaysItsDemoSequence()
+        {
+            const string model = @"{
+  'Graphs': [ { 'Name': 'main', 'Nodes': [], 'FrameSteps': [] } ],
+  'Sequences': [
+    { 'Name': 'Loading', 'LengthInSecs': 1, 'BeatsPerMinute': 120, 'Tracks': [] },
+    { 'Name': 'Demo', 'LengthInSecs': 0.2, 'BeatsPerMinute': 120,
+      'Tracks': [ { 'Items': [ { 'StartTime': 0, 'Length': 0.2, 'GraphIndex': 0, 'PatternIndex': -1 } ] } ] }
+  ],
+  'Resources': [],
+  'ExportSettings': { 'NumResourceFiles': 0, 'LoadingSequenceIdx': 0, 'DemoSequenceIdx': 1 }
+}";
+            var times = new List<double>();
+            using (var demo = new TempFolder(("demo.json", model)))
+            using (new CurrentDirectoryScope(demo.Path))
+            using (var player = InProcessPlayer.Create(demo, new ListLog()))
+            using (var processor = player.CreateProcessor())
+            {
+                player.GraphEvents.RegisterCallbackFor("main", ExecutionPhase.AfterNodeAnimation, context => times.Add(context.Time));
+                var clock = Stopwatch.StartNew();
+                var running = true;
+                while (running && clock.Elapsed.TotalSeconds < 10)
+                    running = player.RunFrame(processor);
+
+                Assert.False(running, "The demo did not end.");
+            }
+            Assert.NotEmpty(times);
+            Assert.All(times, time => Assert.InRange(time, 0, 0.2));
         }
     }
 }

@@ -15,8 +15,10 @@ namespace Syvidor.Tests.Render
         public void CaptureHoldsTheFrontBufferUprightAndOpaque()
         {
             using (var folder = new TempFolder())
-            using (InProcessPlayer.Create(folder, new ListLog()))
+            using (var player = InProcessPlayer.Create(folder, new ListLog()))
             {
+                // The scripts render at a size of their own; the capture is the whole window.
+                player.PlatformUserData.render_resolution = new Daltavia.Stubble.InteropTypes.vec2(32, 18);
                 System.Drawing.Bitmap capture = null;
                 _gl.Run(() =>
                 {
@@ -36,6 +38,7 @@ namespace Syvidor.Tests.Render
 
                 using (capture)
                 {
+                    Assert.Equal(new System.Drawing.Size(64, 64), capture.Size);
                     Assert.Equal((255, 0, 0, 255), Argb(capture.GetPixel(5, 0)));
                     Assert.Equal((255, 255, 0, 0), Argb(capture.GetPixel(5, 63)));
                 }

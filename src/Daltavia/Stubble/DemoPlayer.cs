@@ -42,8 +42,8 @@ namespace Syvidor.Daltavia.Stubble
         /// </summary>
         public bool CanShutdown => PlatformUserData.daltavia == null;
         public int EncoderFps => Arguments.EncoderFps;
-        public float RenderWidth => PlatformUserData.render_resolution.x;
-        public float RenderHeight => PlatformUserData.render_resolution.y;
+        public float RenderWidth => PlatformUserData.resolution.x;
+        public float RenderHeight => PlatformUserData.resolution.y;
 
         /// <summary>
         /// The demo time: when rendering to video the value last set, else the music's position

@@ -1,3 +1,4 @@
+using ImGuiNET;
 using Syvidor.Daltavia.Stubble;
 
 namespace Syvidor.Demo.MotionCapturing

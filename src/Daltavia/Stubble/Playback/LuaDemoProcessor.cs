@@ -86,7 +86,7 @@ namespace Syvidor.Daltavia.Stubble.Playback
             // Legacy exports must define stubble.load_resource_and_render_loader; it is looked up
             // again on every loading frame.
             var loadResourceAndRenderLoaderFunc = scriptManager.GetGlobalTable("stubble").Get("load_resource_and_render_loader");
-            if (loadResourceAndRenderLoaderFunc == null)
+            if (loadResourceAndRenderLoaderFunc.IsNil())
             {
                 throw new ArgumentException("The loaded script has no function called 'load_resource_and_render_loader'. Invalid demo export!");
             }

@@ -42,7 +42,8 @@ namespace Syvidor.Daltavia.Stubble.Playback
         public bool RenderLoadingFrame()
         {
             _loadingSequence.RunFrame(_loadingMan.Progress * 0.1);
-            if (!_loadingMan.IsFinished)
+            // With nothing queued the progress stays 0, so a model without resources is done at once.
+            if (_model.Resources.Length > 0 && !_loadingMan.IsFinished)
                 return true;
 
             _demoSequence.Initialize();

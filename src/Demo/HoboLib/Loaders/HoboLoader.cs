@@ -413,7 +413,7 @@ namespace Syvidor.Demo.HoboLib.Loaders
                         {
                             lightobj.CastShadow = true;
                             lightobj.ShadowMapResolution = StringHelper.ParseInt(args[i+2]);
-                            i+=3;
+                            i+=2;
                         }
                         else
                         {
