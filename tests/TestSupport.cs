@@ -118,12 +118,12 @@ namespace Syvidor.Tests
     /// </summary>
     internal static class InProcessPlayer
     {
-        public static DemoPlayer Create(TempFolder demo, ILog log, string scriptsPath = null) =>
+        public static DemoPlayer Create(TempFolder demo, ILog log, string scriptsPath = null, IDaltavia tool = null) =>
             new DemoPlayer(
                 new DemoArguments { DemoPath = demo.Path, ScriptsPath = scriptsPath ?? Build.InBin("Bass.Net.dll") },
                 new LocalFileSystem(demo.Path),
                 log,
-                new PlatformUserData { resolution = new vec2(64, 64), render_resolution = new vec2(64, 64), input = new LuaInputSource(key => false) },
+                new PlatformUserData { resolution = new vec2(64, 64), render_resolution = new vec2(64, 64), input = new LuaInputSource(key => false), daltavia = tool },
                 IntPtr.Zero);
 
         /// <summary>

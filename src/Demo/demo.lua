@@ -175,10 +175,10 @@ end
 
 local function loop_music()
   local audio = platform.AudioMan
-  if audio.IsStreamValid and audio.HasReachedEndOfStream then
-    audio.StreamPositionInSeconds = 0
-    if not audio.CreateStreamInDecodeOnlyMode then audio.IsPlaying = true end
-  end
+  if not audio.IsStreamValid then return end
+  if audio.HasReachedEndOfStream then audio.StreamPositionInSeconds = 0 end
+  -- Plays on after its end, and after a reload of the scripts has loaded it anew.
+  if not audio.IsPlaying and not audio.CreateStreamInDecodeOnlyMode then audio.IsPlaying = true end
 end
 
 local function animate(dt)
@@ -246,6 +246,10 @@ function stubble.run_frame()
     poll_scene()
     draw_loading_bar(platform.time_s / 10)
     return true
+  end
+  -- A reload of the scripts (in the authoring tool) disposes the scene and loads it anew.
+  if takes ~= nil and stubble.get_loader('HoboResourceLoader').GetSceneOrDefaultFrom(SCENE) ~= scene then
+    scene, scene_seen, takes = nil, false, nil
   end
   if takes == nil then
     if not poll_scene() then

@@ -1,6 +1,6 @@
 // Stand-in for Daltavia, the authoring tool that can host the player and hands it an IDaltavia. The tool
-// is not rebuilt: this plain stand-in logs, holds a project folder and records the project items and
-// custom resources it is asked to ensure, so the tool-side calls can run.
+// is not rebuilt: this plain stand-in holds a project folder, logs each call it gets and records the
+// project items and custom resources it is asked to ensure, so the tool-side calls can run.
 
 using System.Collections.Generic;
 using Syvidor.Daltavia.Stubble;
@@ -22,11 +22,18 @@ namespace Syvidor.Daltavia.StandIn
             _log = log;
         }
 
-        public void log(string line) => _log.Message(line);
+        public void log(string line) => _log.Message("[daltavia] " + line);
 
-        public void ensure_project_item_exists_for(string path) => ProjectItems.Add(path);
+        public void ensure_project_item_exists_for(string path)
+        {
+            _log.Message($"[daltavia] Project item for {path}");
+            ProjectItems.Add(path);
+        }
 
-        public void ensure_custom_resource_exists_for(string resourcePath, string dataPath) =>
+        public void ensure_custom_resource_exists_for(string resourcePath, string dataPath)
+        {
+            _log.Message($"[daltavia] Custom resource {resourcePath} for {dataPath}");
             CustomResources.Add((resourcePath, dataPath));
+        }
     }
 }

@@ -20,22 +20,24 @@ namespace Syvidor.Tests.Player
         [Fact]
         public void SavedDataSourcesAreRegisteredAndReadBack()
         {
+            var model = new MotionCaptureModel();
+            model.AddTrack(new MotionCaptureTrack { NodeName = "arm", PinName = "angle" });
             using (var project = new TempFolder())
             using (new Daltavia.Stubble.CurrentDirectoryScope(project.Path))
-            using (var player = InProcessPlayer.Create(project, _log, Build.InBin("Syvidor.Demo.dll")))
             {
                 var tool = new DaltaviaStandIn(project.Path, _log);
-                var model = new MotionCaptureModel();
-                model.AddTrack(new MotionCaptureTrack { NodeName = "arm", PinName = "angle" });
+                using (var player = InProcessPlayer.Create(project, _log, Build.InBin("Syvidor.Demo.dll"), tool))
+                {
+                    player.DataSources.SaveData(model, "capture");
+                    var readBack = player.DataSources.GetNamedDataOrDefault<MotionCaptureModel>("capture");
 
-                new DataSourceManager(player.ResourceLoaders, tool).SaveData(model, "capture");
-                var readBack = player.DataSources.GetNamedDataOrDefault<MotionCaptureModel>("capture");
-
-                Assert.True(File.Exists(project["_datasources/capture.json"]));
-                Assert.Equal(new[] { project["_datasources/capture.json"] }, tool.ProjectItems);
-                Assert.Equal((project["_datasources/capture.res"], project["_datasources/capture.json"]), tool.CustomResources.Single());
-                Assert.Equal(("arm", "angle"), (readBack.Tracks.Single().NodeName, readBack.Tracks.Single().PinName));
-                Assert.Throws<ArgumentException>(() => player.DataSources.SaveData(model, "capture"));
+                    Assert.True(File.Exists(project["_datasources/capture.json"]));
+                    Assert.Equal(new[] { project["_datasources/capture.json"] }, tool.ProjectItems);
+                    Assert.Equal((project["_datasources/capture.res"], project["_datasources/capture.json"]), tool.CustomResources.Single());
+                    Assert.Equal(("arm", "angle"), (readBack.Tracks.Single().NodeName, readBack.Tracks.Single().PinName));
+                }
+                using (var player = InProcessPlayer.Create(project, _log, Build.InBin("Syvidor.Demo.dll")))
+                    Assert.Throws<ArgumentException>(() => player.DataSources.SaveData(model, "capture"));
             }
         }
 
@@ -52,7 +54,7 @@ namespace Syvidor.Tests.Player
                 var oldLoader = player.ResourceLoaders.GetLoaderOrDefault<AudioResourceLoader>();
 
                 player.LoadingManager.ProcessAddedTasksImmediately = true;
-                new LifeCycleDataManager(player.LifeCycleEvents, _log, _log, player.ResourceLoaders)
+                new LifeCycleDataManager(player.LifeCycleEvents, _log, player.Services)
                     .UpdateData(new Type[0], new Type[0], new[] { typeof(HoboHooks) });
                 var newLoader = player.ResourceLoaders.GetLoaderOrDefault<AudioResourceLoader>();
                 System.Threading.SpinWait.SpinUntil(() => newLoader.LoadedPaths.Any(), 5000);

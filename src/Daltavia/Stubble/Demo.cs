@@ -19,7 +19,13 @@ namespace Syvidor.Daltavia.Stubble
         private const int WindowHeight = 720;
 
         [STAThread]
-        private static int Main(string[] args)
+        private static int Main(string[] args) => Run(args, null, null);
+
+        /// <summary>
+        /// Plays the demo the arguments name. A host (the authoring tool) hands in the IDaltavia it
+        /// makes for the demo's path, and is handed the player once it has started.
+        /// </summary>
+        internal static int Run(string[] args, Func<string, ILog, IDaltavia> createHost, Action<DemoPlayer> onStarted)
         {
             var log = new ConsoleLog();
             DemoArguments arguments;
@@ -43,7 +49,7 @@ namespace Syvidor.Daltavia.Stubble
                     return 1;
                 }
 
-                Play(arguments, fileSystem, log);
+                Play(arguments, fileSystem, log, createHost?.Invoke(arguments.DemoPath, log), onStarted);
                 return 0;
             }
             finally
@@ -67,7 +73,7 @@ namespace Syvidor.Daltavia.Stubble
             return new ZipArchiveFileSystem(ZipFile.OpenRead(demoPath));
         }
 
-        private static void Play(DemoArguments arguments, IFileSystem fileSystem, ILog log)
+        private static void Play(DemoArguments arguments, IFileSystem fileSystem, ILog log, IDaltavia host, Action<DemoPlayer> onStarted)
         {
             using (var window = new GameWindow(WindowWidth, WindowHeight, GraphicsMode.Default, "Stubble",
                        GameWindowFlags.FixedWindow, DisplayDevice.Default, 4, 3, GraphicsContextFlags.ForwardCompatible))
@@ -78,11 +84,13 @@ namespace Syvidor.Daltavia.Stubble
                     resolution = new vec2(size.Width, size.Height),
                     render_resolution = new vec2(arguments.Width ?? size.Width, arguments.Height ?? size.Height),
                     input = new LuaInputSource(key => window.Keyboard[key]),
+                    daltavia = host,
                 };
 
                 using (var player = new DemoPlayer(arguments, fileSystem, log, platform, window.WindowInfo.Handle))
                 using (var processor = player.CreateProcessor())
                 {
+                    onStarted?.Invoke(player);
                     window.Visible = true;
                     while (window.Exists)
                     {

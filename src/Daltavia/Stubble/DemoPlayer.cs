@@ -71,6 +71,10 @@ namespace Syvidor.Daltavia.Stubble
         internal StandaloneTypeRetriever TypeRetriever { get; }
         internal CSharpGraphEvents GraphEvents { get; }
         internal DataSourceManager DataSources { get; }
+        /// <summary>
+        /// What the hooks are handed; a host hands the same to its LifeCycleDataManager.
+        /// </summary>
+        internal object[] Services { get; }
 
         internal DemoPlayer(DemoArguments arguments, IFileSystem fileSystem, ILog log, PlatformUserData platform, IntPtr windowHandle)
         {
@@ -92,10 +96,9 @@ namespace Syvidor.Daltavia.Stubble
 
             TypeRetriever = new StandaloneTypeRetriever(arguments.ScriptsPath);
             GraphEvents = new CSharpGraphEvents();
-            DataSources = new DataSourceManager(ResourceLoaders, null);
-            HookIntrospection.CreateInstances(log, TypeRetriever, log, ResourceLoaders, new TypeRetrievalTypeResolver(TypeRetriever),
-                    GraphEvents, DataSources, new PlayerSession())
-                .ForEach(LifeCycleEvents.AddHook);
+            DataSources = new DataSourceManager(ResourceLoaders, platform.daltavia);
+            Services = new object[] { log, ResourceLoaders, new TypeRetrievalTypeResolver(TypeRetriever), GraphEvents, DataSources, new PlayerSession() };
+            HookIntrospection.CreateInstances(log, TypeRetriever, Services).ForEach(LifeCycleEvents.AddHook);
             LifeCycleEvents.OnLoading();
 
             if (arguments.RenderToVideo)
