@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Syvidor.Demo.HoboLib;
@@ -56,6 +57,25 @@ namespace Syvidor.Tests.Demo
                 .SelectMany(x => new[] { 1f, x / 8f, 0 }.Select(c => c * (y + 1))));
             Assert.Equal((8, 2), (image.Width, image.Height));
             Assert.Equal(expected, image.FloatData);
+        }
+
+        [Fact]
+        public void PpmsAreWrittenRedFirstOverAnyOlderFile()
+        {
+            using (var folder = new TempFolder(("out.ppm", new string('x', 100))))
+            {
+                using (var bitmap = new System.Drawing.Bitmap(1, 1))
+                {
+                    bitmap.SetPixel(0, 0, System.Drawing.Color.FromArgb(255, 0, 0));
+                    bitmap.Save(folder["red.png"], System.Drawing.Imaging.ImageFormat.Png);
+                }
+                var image = new Image();
+                DemoSupport.Load(context => new ImageLoader(context).Load(folder["red.png"], image));
+
+                new ImageLoader(null).WritePPM(folder["out.ppm"], image);
+
+                Assert.Equal("P3\n1 1\n255\n\n255 0 0  \n", File.ReadAllText(folder["out.ppm"]).Replace("\r", ""));
+            }
         }
 
         [Fact]

@@ -58,5 +58,18 @@ namespace Syvidor.Tests.Demo
                 Assert.Equal((256, 1f, 0f, 0f, 160f), (light.ShadowMapResolution, light.Color.X, light.Color.Y, light.Color.Z, light.Brightness));
             }
         }
+
+        [Fact]
+        public void AFailingSceneScriptFailsItsAsyncLoad()
+        {
+            using (var folder = new TempFolder(("scene.hobo", "o light\nlight omni color 1\n")))
+            using (new CurrentDirectoryScope(Path.Combine(Build.BinDirectory, "..", "src", "Demo")))
+            {
+                var error = Assert.Throws<System.InvalidOperationException>(() => DemoSupport.Load(context =>
+                    new HoboLoader(context, new TextureLoader()).LoadAsync(folder["scene.hobo"]).GetAwaiter().GetResult()));
+
+                Assert.Contains("scene.hobo(2)", error.Message);
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Syvidor.Demo.HoboLib.Math;
+using Syvidor.Demo.HoboLib.Objects;
 using Xunit;
 
 namespace Syvidor.Tests.Demo
@@ -48,6 +49,17 @@ namespace Syvidor.Tests.Demo
             AssertNear(new[] { 0f, 0, -3 }, Apply(view, 0, 0, 0));
             AssertNear(new[] { 0f, 1, 0 }, Apply(view, 3, 1, 0));
             AssertNear(new[] { 1f, 0, 0 }, Apply(view, 3, 0, -1));
+        }
+
+        [Fact]
+        public void CameraProjectionFollowsItsClipPlanes()
+        {
+            var camera = new Camera("camera") { Projection = ProjectionType.Perspective, SensorSize = 36, FocalLength = 50, Aspect = 1.5f };
+            var first = camera.ProjectionMatrix.ToArray();
+
+            camera.ZNear = 0.1f;
+
+            Assert.NotEqual(first, camera.ProjectionMatrix.ToArray());
         }
     }
 }

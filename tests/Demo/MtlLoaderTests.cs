@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Syvidor.Daltavia.Stubble;
 using Syvidor.Demo.HoboLib;
 using Syvidor.Demo.HoboLib.Loaders;
@@ -83,6 +85,20 @@ namespace Syvidor.Tests.Demo
             Assert.Equal("HoboLib/Textures/up.png", bare.Norm.Map.Name);
             Assert.Null(bare.MapD);
             Assert.Null(bare.Bump);
+        }
+
+        [Fact]
+        public void ATextureLoadedAtOnceIsReadyForALaterAsyncRequest()
+        {
+            var textures = new TextureLoader();
+            var pending = new List<Task>();
+            DemoSupport.Load(context =>
+            {
+                var loaded = textures.GetTexture("maps/wood.png", context, pending, false);
+                Assert.Same(loaded, textures.GetTexture("maps/wood.png", context, pending, true));
+            });
+
+            Assert.True(pending.Single().IsCompleted);
         }
     }
 }

@@ -33,14 +33,14 @@ namespace Syvidor.Tests.Demo
         public void IncludesAreInlinedBetweenLineDirectives()
         {
             var source = StageSources("newshd prg\nvert main.vert\n",
-                ("main.vert", "#version 430 core\n#include \"a.glsl\"\n#include \"lib/b.glsl\"\nvoid main() {}\n"),
+                ("main.vert", "#version 430 core\n#extension GL_ARB_gpu_shader5 : enable\n#include \"a.glsl\"\n#include \"lib/b.glsl\"\nvoid main() {}\n"),
                 ("a.glsl", "float a;\n"),
                 ("lib/b.glsl", "float b;\n")).Single();
 
             Assert.Equal(
-                "#version 430 core\n" +
-                "#line 1 101\nfloat a;\n#line 3 1\n" +
-                "#line 1 201\nfloat b;\n#line 4 1\n" +
+                "#version 430 core\n#extension GL_ARB_gpu_shader5 : enable\n" +
+                "#line 1 101\nfloat a;\n#line 4 1\n" +
+                "#line 1 201\nfloat b;\n#line 5 1\n" +
                 "void main() {}\n", source);
         }
 
@@ -52,9 +52,10 @@ namespace Syvidor.Tests.Demo
                     "#if A\nif-a\n#else\nelse-a\n#endif\n" +
                     "#if NONE\nif-none\n#elif A\nelif-a\n#else\nelse-b\n#endif\n" +
                     "#if NONE\nif-none\n#elif NONE2\nelif-none\n#else\nelse-c\n#endif\n" +
-                    "#if NONE\n#if A\nnested-if\n#else\nnested-else\n#endif\n#endif\n")).Single();
+                    "#if NONE\n#if A\nnested-if\n#else\nnested-else\n#endif\n#endif\n" +
+                    "#if A\nfirst-taken\n#elif A\nelif-after-taken\n#elif NONE\nelif-none\n#else\nelse-after-taken\n#endif\n")).Single();
 
-            Assert.Equal(new[] { "if-a", "elif-a", "else-c" }, CodeLines(source));
+            Assert.Equal(new[] { "if-a", "elif-a", "else-c", "first-taken" }, CodeLines(source));
         }
 
         [Fact]

@@ -120,6 +120,31 @@ namespace Syvidor.Tests.Player
         }
 
         [Fact]
+        public void WithoutExpectedNumbersLoadingFinishesWithItsWork()
+        {
+            var gate = new TaskCompletionSource<bool>();
+            _loadingManager.AddLoadingTask(_ => gate.Task);
+
+            var run = _loadingManager.StartAsync();
+            var finishedEarly = _loadingManager.IsFinished;
+            gate.SetResult(true);
+            run.Wait();
+
+            Assert.False(finishedEarly);
+            Assert.True(_loadingManager.IsFinished);
+        }
+
+        [Fact]
+        public void WorkAddedByARunningTaskRunsInThatRun()
+        {
+            var ran = false;
+            _loadingManager.AddLoadingTask(async context => await context.AddWork(() => ran = true));
+
+            Assert.True(_loadingManager.StartAsync().Wait(10000), "The run did not end.");
+            Assert.True(ran);
+        }
+
+        [Fact]
         public void ALaterRunStartsOnlyItsOwnTasks()
         {
             var runs = 0;

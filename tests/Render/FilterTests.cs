@@ -140,6 +140,7 @@ namespace Syvidor.Tests.Render
                     if ((x, y) != (1, 1))
                         Assert.Equal(0f, output[x, y]);
             Assert.InRange(output[1, 1], 16f / 36, 16f / 16);
+            Assert.Equal(1f, output[0, 0, 3], 3);
         }
 
         [Fact]

@@ -269,7 +269,7 @@ namespace Syvidor.Daltavia.Stubble
             _streamHandle = Bass.BASS_StreamCreateFile(_streamGcHandle.AddrOfPinnedObject(), 0, streamData.Length, flags);
             var success = _streamHandle != 0;
             if (!success)
-                Error(string.Format("Could not load BASS stream from file {0}: {1}", originalFilePath, Bass.BASS_ErrorGetCode()));
+                Error("Could not load BASS stream from file {0}: {1}", originalFilePath, Bass.BASS_ErrorGetCode());
             return success;
         }
 
@@ -367,7 +367,8 @@ namespace Syvidor.Daltavia.Stubble
 
         private void UnloadBassFx()
         {
-            if (_bassFxTempoHandle == 0 && _bassFxReverseHandle == 0)
+            // Initialize loaded BASS FX; Shutdown runs this after UnloadStream freed the channels.
+            if (!IsInitialized)
                 return;
 
             if (!BassFx.FreeMe())

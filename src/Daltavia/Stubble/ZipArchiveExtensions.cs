@@ -19,7 +19,8 @@ namespace Syvidor.Daltavia.Stubble
 				if ( entry == null )
 				{
 					// Callers must handle the null returned for a missing entry.
-					Debugger.Break();
+					if (Debugger.IsAttached)
+						Debugger.Break();
 					return null;
 				}
 

@@ -159,13 +159,15 @@ namespace Syvidor.Demo.HoboLib
 			await loader.LoadAsync(path, img);
 
 			var tex = new Texture2D(name, img);
-			// GPU acquisition is queued to run before a frame rather than from this async load.
-			DemoPlayer.Instance.EnqueuePreFrameAction(tex.Acquire);
 			// Two concurrent loads can both pass the check above. TryAdd picks the winner, and the
 			// loser reports already loaded.
 			var added = _nameToTex.TryAdd(name, tex);
 			if (added)
+			{
+				// GPU acquisition is queued to run before a frame rather than from this async load.
+				DemoPlayer.Instance.EnqueuePreFrameAction(tex.Acquire);
 				return ResourceLoaderResult.FromSuccess(path);
+			}
 			return ResourceLoaderResult.FromAlreadyLoaded();
 		}
 

@@ -49,8 +49,6 @@ namespace Syvidor.Demo.HoboLib
                 // loads in parallel, so a reload finds the key free for TryAdd.
                 await Task.WhenAll(context.RunOnRenderThreadAsync(() => Remove(path)), modelLoader.LoadAsync(path));
                 Scene scene = modelLoader.Scene;
-                // GPU acquisition is deferred until before the next frame.
-                DemoPlayer.Instance.EnqueuePreFrameAction(()=>scene.Acquire());
 
                 // Fails only if another load of the same path added a scene after the removal
                 // above.
@@ -59,6 +57,8 @@ namespace Syvidor.Demo.HoboLib
                     Log.Error($"[hobo] Failed to load scene from {path}: file was already added.");
                     return ResourceLoaderResult.FromFailure(path, null);
                 }
+                // GPU acquisition is deferred until before the next frame.
+                DemoPlayer.Instance.EnqueuePreFrameAction(()=>scene.Acquire());
 
                 Log.Message($"[hobo] Successfully fetched {System.IO.Path.GetFileName(path)} " +
                     $"and {modelLoader.DependencyFilenames.Count()} dependencies.");

@@ -15,7 +15,7 @@ namespace Syvidor.Demo.HoboLib
     {
         public Stream GetWriteStream(string filename) 
         {
-            return File.OpenWrite(filename);
+            return File.Create(filename);
         }
 
         public StreamWriter GetStreamWriter(string filename)

@@ -15,7 +15,7 @@ namespace Syvidor.Demo.MotionCapturing
         public void UpdateFrameDataWith(Gamepad pad)
         {
             _lastFrameState = _frameState;
-            _frameState = pad.Buttons;
+            _frameState = (GamepadButtonFlags)pad.Buttons;
         }
 
         public bool IsDown(GamepadButtonFlags button)

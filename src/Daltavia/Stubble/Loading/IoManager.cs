@@ -49,8 +49,9 @@ namespace Syvidor.Daltavia.Stubble.Loading
 
             try
             {
-                // The loop runs on the thread pool and Run returns at once.
-                Task.Run(() => LoadData(ct), ct);
+                // The loop runs on the thread pool and Run returns at once. It starts even with a
+                // cancelled token, so its finally clears the running flag.
+                Task.Run(() => LoadData(ct));
             }
             catch (TaskCanceledException)
             {

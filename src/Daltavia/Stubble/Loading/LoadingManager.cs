@@ -60,8 +60,9 @@ namespace Syvidor.Daltavia.Stubble.Loading
                 // expected, 20 tasks known, 10 finished gives 10 / 50 = 20%, not 50%.
                 double res = 100.0 * FinishedTasks / Math.Max(_numResources + _numResourceFiles, TotalTasks);
                 // Once the finished processing tasks equal the expected resource count, progress
-                // reads 100 regardless of outstanding file requests.
-                if (_procMan.FinishedTasks == _numResources) res = 100.0;
+                // reads 100 regardless of outstanding file requests. Without an expected count the
+                // work itself decides.
+                if (_numResources > 0 && _procMan.FinishedTasks == _numResources) res = 100.0;
                 return Math.Min(res, 100.0);
             }
         }

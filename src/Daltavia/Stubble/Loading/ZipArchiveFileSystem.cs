@@ -39,7 +39,8 @@ namespace Syvidor.Daltavia.Stubble.Loading
 
         public long GetSizeInBytes(string entryPath)
         {
-            // Looked up without NormalizePath. Returns -1 when no entry matches.
+            // Returns -1 when no entry matches.
+            entryPath = NormalizePath(entryPath);
             var entry = _archive.GetEntryIgnoreCase(entryPath);
             if (entry != null) return entry.Length;
             return -1;

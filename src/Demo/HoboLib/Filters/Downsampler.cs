@@ -43,7 +43,7 @@ void main() {
             wsum += 1.;
         }
     }
-    out_col = vec4(sum.rgb / wsum, sum.a);
+    out_col = sum / wsum;
 }";
     }
 }

@@ -54,7 +54,7 @@ vec3 Fxaa() {
     vec3 rgbNE = textureLodOffset(tex, uv_shift, 0.0, ivec2(1,0)).xyz;
     vec3 rgbSW = textureLodOffset(tex, uv_shift, 0.0, ivec2(0,1)).xyz;
     vec3 rgbSE = textureLodOffset(tex, uv_shift, 0.0, ivec2(1,1)).xyz;
-    vec3 rgbM  = textureLod(tex, uv_shift, 0.0).xyz;
+    vec3 rgbM  = textureLod(tex, uv, 0.0).xyz;
     vec3 luma = vec3(0.299, 0.587, 0.114);
     float lumaNW = dot(rgbNW, luma);
     float lumaNE = dot(rgbNE, luma);

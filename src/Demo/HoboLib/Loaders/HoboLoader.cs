@@ -88,7 +88,7 @@ namespace Syvidor.Demo.HoboLib.Loaders
 
             PrepareLoad(filename);
 
-            // The continuation runs however the script task ended and does not read its outcome.
+            // The continuation runs however the script task ended and rethrows its fault last.
             // Material collection is awaited first, then the remaining tasks queued by mtllib and
             // polygon commands.
             var configureAwait = _hobo.ExecuteFileAsync(filename).ContinueWith(Task =>
@@ -96,6 +96,7 @@ namespace Syvidor.Demo.HoboLib.Loaders
                     WaitForMaterialsToLoad();
                     System.Threading.Tasks.Task.WaitAll(_pendingTasks.ToArray());
                     _pendingTasks.Clear();
+                    Task.GetAwaiter().GetResult();
                 });
 
             return configureAwait;
@@ -157,6 +158,8 @@ namespace Syvidor.Demo.HoboLib.Loaders
             int folderindex = filename.LastIndexOf('/');
             if (folderindex >= 0)
                 _folder = filename.Substring(0, folderindex) + "/";
+            else
+                _folder = null;
         }
 
         /// <summary>

@@ -88,11 +88,11 @@ namespace Syvidor.Demo.HoboLib.Loaders
                 {
                     // Pixel (x, y) starts at (y*Width + x)*Channels. Only the first three bytes
                     // are written and any fourth channel is ignored, so Channels must be at least
-                    // 3.
-                    byte b = bytes[(y * img.Width + x) * img.Channels + 0];
+                    // 3. Byte data is in LoadBitmap's BGRA order, float data in RGB order.
+                    byte b = bytes[(y * img.Width + x) * img.Channels + (img.ByteData != null ? 0 : 2)];
                     byte g = bytes[(y * img.Width + x) * img.Channels + 1];
-                    byte r = bytes[(y * img.Width + x) * img.Channels + 2];
-                    rowStr = rowStr + b + " " + g + " " + r + "  ";
+                    byte r = bytes[(y * img.Width + x) * img.Channels + (img.ByteData != null ? 2 : 0)];
+                    rowStr = rowStr + r + " " + g + " " + b + "  ";
                 }
                 sw.WriteLine(rowStr);
             }
@@ -284,14 +284,16 @@ namespace Syvidor.Demo.HoboLib.Loaders
 
         private static void LoadBitmap(Stream stream, Image img)
         {
-            Bitmap bitmap = new Bitmap(stream);
+            using Bitmap bitmap = new Bitmap(stream);
             Rectangle bounds = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
             // Locking as Format32bppArgb converts any source format to 4 bytes per pixel, so the
             // stride equals Width*4 and one contiguous copy of the whole buffer is valid.
-            IntPtr ptr = bitmap.LockBits(bounds, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb).Scan0;
+            var bits = bitmap.LockBits(bounds, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            IntPtr ptr = bits.Scan0;
             byte[] data = new byte[bitmap.Width * bitmap.Height * 4];
             System.Runtime.InteropServices.Marshal.Copy(ptr, data, 0, bitmap.Width * bitmap.Height * 4);
+            bitmap.UnlockBits(bits);
 
             img.SetBytes(bitmap.Width, bitmap.Height, 4, data);
         }

@@ -86,20 +86,23 @@ namespace Syvidor.Demo.HoboLib.Loaders
 
         /// <summary>
         /// The three default textures are requested before the lists are cleared, so they never
-        /// appear in DependencyFilenames.
+        /// appear in DependencyFilenames, and after the pending tasks are cleared, so the finish
+        /// task waits for them.
         /// </summary>
         private void PrepareLoad( string filename ) {
             int i = filename.LastIndexOf('/');
             if (i >= 0)
                 _folder = filename.Substring( 0, i) + "/";
+            else
+                _folder = null;
 
+            _pendingTasks.Clear();
             _whitetex = GetTexture( "HoboLib/Textures/white.png");
             _blacktex = GetTexture( "HoboLib/Textures/black.png");
             _uptex = GetTexture( "HoboLib/Textures/up.png");
             _materials.Clear();
             _texNames.Clear();
             _dependencyFilenames.Clear();
-            _pendingTasks.Clear();
         }
 
         /// <summary>

@@ -60,6 +60,8 @@ namespace Syvidor.Demo.HoboLib.Loaders {
             int i = filename.LastIndexOf('/');
             if (i >= 0)
                 _folder = filename.Substring( 0, i) + "/";
+            else
+                _folder = null;
             _dependencyFilenames.Clear();
             _dependencyFilenames.Add( filename);
             _programs.Clear();
@@ -81,7 +83,7 @@ namespace Syvidor.Demo.HoboLib.Loaders {
 
         static Dictionary<string,Directive> _directives = new Dictionary<string,Directive>()
         { { "#version", Directive.Version }
-        , { "#extensions", Directive.Extensions }
+        , { "#extension", Directive.Extensions }
         , { "#line", Directive.Line }
         , { "#include", Directive.Include }
         , { "#if", Directive.If }
@@ -146,6 +148,8 @@ namespace Syvidor.Demo.HoboLib.Loaders {
             // Handle nested ifs
             bool iftrue = true;
             Stack<bool> stackOfIfs = new Stack<bool>();
+            // Whether a branch of each open #if was active, so one chain emits one branch at most.
+            Stack<bool> stackOfTaken = new Stack<bool>();
 
             // Parse the lines
             var line = reader.ReadLine();
@@ -192,23 +196,26 @@ namespace Syvidor.Demo.HoboLib.Loaders {
                                 // The result is true only if the enclosing block is active and the
                                 // name is defined.
                                 iftrue &= defines.Contains( parts[1]);
+                                stackOfTaken.Push( iftrue);
                                 source += "\n";
                                 break;
                             case Directive.Else:
-                                // Active only when the previous branch was inactive and the
-                                // enclosing block is active.
-                                iftrue = !iftrue && (stackOfIfs.Count == 0 || stackOfIfs.Peek());
+                                // Active only when no earlier branch was active and the enclosing
+                                // block is active.
+                                iftrue = !iftrue && (stackOfTaken.Count == 0 || !stackOfTaken.Peek()) && (stackOfIfs.Count == 0 || stackOfIfs.Peek());
                                 source += "\n";
                                 break;
                             case Directive.ElIf:
-                                // Depends only on the enclosing block and its own name.
-                                iftrue = stackOfIfs.Peek() & defines.Contains( parts[1]);
+                                // Depends on the enclosing block, the earlier branches and its own name.
+                                iftrue = stackOfIfs.Peek() & !stackOfTaken.Peek() & defines.Contains( parts[1]);
+                                stackOfTaken.Push( stackOfTaken.Pop() | iftrue);
                                 source += "\n";
                                 break;
                             case Directive.EndIf:
                                 // An #endif without a matching #if throws, because the stack is
                                 // empty.
                                 iftrue = stackOfIfs.Pop();
+                                stackOfTaken.Pop();
                                 source += "\n";
                                 break;
                             case Directive.Define:

@@ -33,8 +33,10 @@ namespace Syvidor.Demo.HoboLib.Loaders
 
         private void RemoveTexture( string name) {
             Logger.Log(string.Format("[hobo] {0}: removing texture {1}",GetType().FullName,name));
-            _mapNameToTexture.Remove( name);
-            _mapNameToTasks.Remove( name);
+            lock (_mapNameToTasks) {
+                _mapNameToTexture.Remove( name);
+                _mapNameToTasks.Remove( name);
+            }
         }
 
         public Texture2D GetTexture( string oname, Daltavia.Stubble.Loading.LoadingContext context, List<Task> pendingTasks, bool async) {
@@ -49,7 +51,6 @@ namespace Syvidor.Demo.HoboLib.Loaders
                     // Disposing the texture drops it from the cache, so the next request loads it
                     // again.
                     texture.OnDispose = () => RemoveTexture( name);
-                    _mapNameToTexture.Add( name, texture);
                     var loader = new ImageLoader( context);
                     if (async) {
                         var task = loader.LoadAsync( name, img);
@@ -57,7 +58,11 @@ namespace Syvidor.Demo.HoboLib.Loaders
                     }
                     else {
                         loader.Load( name, img);
+                        // Loaded already, so a later async request waits for nothing.
+                        _mapNameToTasks.Add( name, Task.CompletedTask);
                     }
+                    // Added once the load started without throwing, so a failed load is tried again.
+                    _mapNameToTexture.Add( name, texture);
                 }
                 // Each async caller receives the load task, even when another caller started it,
                 // so every caller can wait for it.

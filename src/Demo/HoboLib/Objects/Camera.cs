@@ -32,9 +32,9 @@ namespace Syvidor.Demo.HoboLib.Objects
                 _matrixChanged = true;
             }
         }
-        public float SensorSize { get; set; }
-        public float ZNear { get; set; }
-        public float ZFar { get; set; }
+        public float SensorSize { get { return _sensorSize; } set { _sensorSize = value; _matrixChanged = true; } }
+        public float ZNear { get { return _zNear; } set { _zNear = value; _matrixChanged = true; } }
+        public float ZFar { get { return _zFar; } set { _zFar = value; _matrixChanged = true; } }
         /// <summary>
         /// The getter rebuilds the cached matrix only while _matrixChanged is set.
         /// </summary>
@@ -42,6 +42,7 @@ namespace Syvidor.Demo.HoboLib.Objects
 
         private bool _matrixChanged = true;
         private Mat4 _projectionMatrix;
+        private float _sensorSize, _zNear, _zFar;
 
         public Camera(string name) : base(name)
         {

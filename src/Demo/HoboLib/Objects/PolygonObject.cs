@@ -28,7 +28,7 @@ namespace Syvidor.Demo.HoboLib.Objects
 
         protected override void DisposeResources()
         {
-            base.AcquireResources();
+            base.DisposeResources();
             Mesh?.Dispose();
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -24,13 +25,17 @@ namespace Syvidor.Demo.HoboLib.Threads
         }
 
         /// <summary>
-        /// Waits on a snapshot of the started tasks, then empties the bag so later waits start from
-        /// none.
+        /// Takes the started tasks out of the bag and waits on them, again while the running ones
+        /// started more, so later waits start from none and a fault is thrown once.
         /// </summary>
         public void WaitForAll()
         {
-            Task.WaitAll(_tasks.ToArray());
-            while (_tasks.TryTake(out Task _)) ;
+            do
+            {
+                var tasks = new List<Task>();
+                while (_tasks.TryTake(out Task task)) tasks.Add(task);
+                Task.WaitAll(tasks.ToArray());
+            } while (!_tasks.IsEmpty);
         }
     }
 }
