@@ -53,6 +53,7 @@ namespace Syvidor.Tests.Demo
             Assert.Equal((1.5, 10f, 20f), (between.Time, between.Value, atEnd.Value));
             Assert.False(track.TryGetSampleAt(0.5, out _));
             Assert.False(track.TryGetSampleAt(2.5, out _));
+            Assert.False(TrackOf().TryGetSampleAt(0, out _));
         }
 
         [Fact]

@@ -54,8 +54,9 @@ namespace Syvidor.Demo.MotionCapturing
         public bool TryGetSampleAt(double time, out Sample sample)
         {
             sample = new Sample {Time = time};
-            // Outside the recorded range this returns false, and Value keeps its default.
-            if (time < Start || time > End)
+            // Outside the recorded range, or on an empty track, this returns false, and Value keeps
+            // its default.
+            if (_samples.Count == 0 || time < Start || time > End)
                 return false;
 
             int insertIdx = _samples.BinarySearch(sample);
