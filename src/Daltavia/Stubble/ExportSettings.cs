@@ -32,11 +32,11 @@ namespace Syvidor.Daltavia.Stubble
 
         private static ExportSettings GetFrom(Table table)
         {
-            var m = table?.Get("use_loading_manager")?.Boolean ?? false;
+            var useLoadingManager = table?.Get("use_loading_manager")?.Boolean ?? false;
             var numResources = (int?)table?.Get("num_resources")?.Number ?? 0;
             var numResourceFiles = (int?)table?.Get("num_resource_files")?.Number ?? 0;
 
-            return new ExportSettings(m, numResources, numResourceFiles);
+            return new ExportSettings(useLoadingManager, numResources, numResourceFiles);
         }
     }
 }
