@@ -56,8 +56,8 @@ namespace Syvidor.Daltavia.Stubble.Loading
             if (Path.IsPathRooted(path)) return path;
 
             var fullPath = Path.GetFullPath(path);
-            var relPath = Environment.CurrentDirectory + Path.DirectorySeparatorChar;
-            if (fullPath.StartsWith(relPath)) return fullPath.Substring(relPath.Length);
+            var currentDirectory = Environment.CurrentDirectory + Path.DirectorySeparatorChar;
+            if (fullPath.StartsWith(currentDirectory)) return fullPath.Substring(currentDirectory.Length);
 
             throw new ArgumentException($"Malformed zip archive path '{path}'.");
         }
