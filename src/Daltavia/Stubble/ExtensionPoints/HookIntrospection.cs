@@ -18,7 +18,7 @@ namespace Syvidor.Daltavia.Stubble.ExtensionPoints
 			GetIntrospectedHookTypes(DemoTypes);
 
 		public static IEnumerable<Type> GetIntrospectedHookTypes(IEnumerable<Type> types) =>
-			types.Where(type => type.IsAbstract ? false : HookAttribute.IsHeldBy(type));
+			types.Where(type => !type.IsAbstract && HookAttribute.IsHeldBy(type));
 
 		internal static List<object> CreateInstances(ILog log, StandaloneTypeRetriever typeRetriever, params object[] services)
 		{
