@@ -64,7 +64,7 @@ namespace Syvidor.Daltavia.Stubble.Synchronization
 				if (t == null) throw new InvalidOperationException("No task provided.");
 				// Completes the queue from the default scheduler once the task ends; this makes
 				// RunOnCurrentThread return.
-				t.ContinueWith(@task => syncCtx.Complete(), TaskScheduler.Default);
+				t.ContinueWith(task => syncCtx.Complete(), TaskScheduler.Default);
 
 				syncCtx.RunOnCurrentThread();
 				// Rethrows the task's exception itself rather than an AggregateException.
@@ -93,7 +93,7 @@ namespace Syvidor.Daltavia.Stubble.Synchronization
 				// Invoke the function and alert the context to when it completes
 				var t = asyncMethod();
 				if (t == null) throw new InvalidOperationException("No task provided.");
-				t.ContinueWith(@task => syncCtx.Complete(), TaskScheduler.Default);
+				t.ContinueWith(task => syncCtx.Complete(), TaskScheduler.Default);
 
 				syncCtx.RunOnCurrentThread();
 				return t.GetAwaiter().GetResult();
