@@ -362,7 +362,7 @@ namespace Syvidor.Daltavia.Stubble
         private void LoadBassFx()
         {
             if (!BassFx.LoadMe(NativeLibraryDir))
-                Error(string.Format("Unable to load BASS FX: {0}", Bass.BASS_ErrorGetCode()));
+                Error("Unable to load BASS FX: {0}", Bass.BASS_ErrorGetCode());
         }
 
         private void UnloadBassFx()
@@ -372,7 +372,7 @@ namespace Syvidor.Daltavia.Stubble
                 return;
 
             if (!BassFx.FreeMe())
-                Error(string.Format("Unable to unload BASS FX: {0}", Bass.BASS_ErrorGetCode()));
+                Error("Unable to unload BASS FX: {0}", Bass.BASS_ErrorGetCode());
         }
 
         private void UpdateStreamLength()
