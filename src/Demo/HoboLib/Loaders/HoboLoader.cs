@@ -296,7 +296,7 @@ namespace Syvidor.Demo.HoboLib.Loaders
             else if (trackname == "scale.z"   ) _currenttrack.Target = ObjectParameters.ScaleZ;
             else if (trackname == "scale.z"   ) _currenttrack.Target = ObjectParameters.ScaleZ;
             else if (trackname == "visible"   ) _currenttrack.Target = ObjectParameters.Visibility;
-            else if (trackname == "camera"    ) _currenttrack.Target = ObjectParameters.HasWeights;
+            else if (trackname == "camera"    ) _currenttrack.Target = ObjectParameters.Camera;
             else                                _currenttrack.Target = ObjectParameters.None;
             _currenttakedata.AddTrack(_currenttrack);
             return null;

@@ -25,10 +25,10 @@ namespace Syvidor.Demo.HoboLib.Objects
         /// </summary>
         public float FocalLength
         {
-            get { return _parameters[21]; }
+            get { return _parameters[(int)ObjectParameters.FocalLength]; }
             set
             {
-                _parameters[21] = value;
+                _parameters[(int)ObjectParameters.FocalLength] = value;
                 _matrixChanged = true;
             }
         }

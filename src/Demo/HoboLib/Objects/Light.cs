@@ -9,7 +9,7 @@ namespace Syvidor.Demo.HoboLib.Objects
     public class Light : NullObject
     {
         public LightType LightType { get; set; }
-        public Vec3 Color { get { return new Vec3(GetParameter(ObjectParameters.HasWeights), GetParameter(ObjectParameters.Sky), GetParameter(ObjectParameters.LightColorB)); } set { SetParameter(ObjectParameters.HasWeights, value.X); SetParameter(ObjectParameters.Sky, value.Y); SetParameter(ObjectParameters.LightColorB, value.Z); } }
+        public Vec3 Color { get { return new Vec3(GetParameter(ObjectParameters.LightColorR), GetParameter(ObjectParameters.LightColorG), GetParameter(ObjectParameters.LightColorB)); } set { SetParameter(ObjectParameters.LightColorR, value.X); SetParameter(ObjectParameters.LightColorG, value.Y); SetParameter(ObjectParameters.LightColorB, value.Z); } }
         public float Brightness { get { return GetParameter(ObjectParameters.LightBrightness); } set { SetParameter(ObjectParameters.LightBrightness, value); } }
         public float Radius { get { return GetParameter(ObjectParameters.LightRadius); } set { SetParameter(ObjectParameters.LightRadius, value); } }
         public Vec3 Falloff { get { return new Vec3(GetParameter(ObjectParameters.LightFalloffConstant), GetParameter(ObjectParameters.LightFalloffLinear), GetParameter(ObjectParameters.LightFalloffQuadratic)); } set { SetParameter(ObjectParameters.LightFalloffConstant, value.X); SetParameter(ObjectParameters.LightFalloffLinear, value.Y); SetParameter(ObjectParameters.LightFalloffQuadratic, value.Z); } }
