@@ -86,9 +86,9 @@ namespace Syvidor.Demo.HoboLib
 
 			public static OpcodeDefinition Read(BinaryReader reader)
 			{
-				byte numericcode = (byte)reader.ReadByte();
+				byte numericcode = reader.ReadByte();
 				string name = reader.ReadString();
-				byte pcount = (byte)reader.ReadByte();
+				byte pcount = reader.ReadByte();
 				byte[] bytepars = reader.ReadBytes(pcount);
 				ParameterType[] parameters = new ParameterType[pcount];
 				for (int i = 0; i < pcount; ++i)

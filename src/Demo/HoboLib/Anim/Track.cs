@@ -55,7 +55,7 @@ namespace Syvidor.Demo.HoboLib.Anim
                         // Runs the linear ratio through the time curve and renormalises it to
                         // 0..1, then uses it as the parameter of the value curve.
                         ratio = (Interpolator.Bezier(k1.Time, lt, rt, k2.Time, ratio) - k1.Time) / (k2.Time - k1.Time);
-                        return (float)Interpolator.Bezier(k1.Value, lv, rv, k2.Value, ratio);
+                        return Interpolator.Bezier(k1.Value, lv, rv, k2.Value, ratio);
                     }
                     else if(k1.Interpolation == Interpolation.Linear)
                     {

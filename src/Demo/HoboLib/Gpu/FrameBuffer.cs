@@ -143,7 +143,7 @@ namespace Syvidor.Demo.HoboLib.Gpu
         {
             CheckDimensions(texture);
             AddColorTexture(index, texture);
-            GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, (FramebufferAttachment)(FramebufferAttachment.ColorAttachment0 + index), TextureTarget.Texture2D, texture.tex, miplevel);
+            GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0 + index, TextureTarget.Texture2D, texture.tex, miplevel);
         }
 
         public void AttachColor(int index, Texture2D texture)
@@ -156,7 +156,7 @@ namespace Syvidor.Demo.HoboLib.Gpu
             CheckDimensions(texture);
             AddColorTexture(index, texture);
             // face 0 to 5 offsets from PositiveX in GL order: +X, -X, +Y, -Y, +Z, -Z.
-            GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, (FramebufferAttachment)(FramebufferAttachment.ColorAttachment0 + index), (TextureTarget)(TextureTarget.TextureCubeMapPositiveX + face), texture.tex, miplevel);
+            GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0 + index, TextureTarget.TextureCubeMapPositiveX + face, texture.tex, miplevel);
         }
 
         public void AttachColorCubeMapFace(int index, TextureCubeMap texture, int face)
@@ -169,7 +169,7 @@ namespace Syvidor.Demo.HoboLib.Gpu
             CheckDimensions(texture);
             AddColorTexture(index, texture);
             // Attaches all six faces as one layered attachment rather than a single face.
-            GL.FramebufferTexture(FramebufferTarget.Framebuffer, (FramebufferAttachment)(FramebufferAttachment.ColorAttachment0 + index), texture.tex, miplevel);
+            GL.FramebufferTexture(FramebufferTarget.Framebuffer, FramebufferAttachment.ColorAttachment0 + index, texture.tex, miplevel);
         }
 
         public void AttachColorCubeMap(int index, TextureCubeMap texture)
