@@ -25,30 +25,30 @@ namespace Syvidor.Demo.HoboLib.Loaders
             _hobo = new HoboScript(_context);
 			
             // add file commands
-            _hobo.Register("mtllib",   new HoboScript.CommandHandlerDelegate(ScriptMtlLib));
+            _hobo.Register("mtllib",   ScriptMtlLib);
 			
             // animation commands
-            _hobo.Register("newtake",  new HoboScript.CommandHandlerDelegate(ScriptNewTake));
-            _hobo.Register("o",        new HoboScript.CommandHandlerDelegate(ScriptO));
-            _hobo.Register("id",       new HoboScript.CommandHandlerDelegate(ScriptID));
-            _hobo.Register("parentid", new HoboScript.CommandHandlerDelegate(ScriptParentID));
-            _hobo.Register("take",     new HoboScript.CommandHandlerDelegate(ScriptTake));
-            _hobo.Register("scale",    new HoboScript.CommandHandlerDelegate(ScriptScale));
-            _hobo.Register("rotation", new HoboScript.CommandHandlerDelegate(ScriptRotation));
-            _hobo.Register("position", new HoboScript.CommandHandlerDelegate(ScriptPosition));
-            _hobo.Register("track",    new HoboScript.CommandHandlerDelegate(ScriptTrack));
-            _hobo.Register("key",      new HoboScript.CommandHandlerDelegate(ScriptKey));
+            _hobo.Register("newtake",  ScriptNewTake);
+            _hobo.Register("o",        ScriptO);
+            _hobo.Register("id",       ScriptID);
+            _hobo.Register("parentid", ScriptParentID);
+            _hobo.Register("take",     ScriptTake);
+            _hobo.Register("scale",    ScriptScale);
+            _hobo.Register("rotation", ScriptRotation);
+            _hobo.Register("position", ScriptPosition);
+            _hobo.Register("track",    ScriptTrack);
+            _hobo.Register("key",      ScriptKey);
 
             // object commands
-            _hobo.Register("null",     new HoboScript.CommandHandlerDelegate(ScriptNull));
-            _hobo.Register("stage",    new HoboScript.CommandHandlerDelegate(ScriptStage));
-            _hobo.Register("sky",      new HoboScript.CommandHandlerDelegate(ScriptSky));
-            _hobo.Register("camera",   new HoboScript.CommandHandlerDelegate(ScriptCamera));
-            _hobo.Register("light",    new HoboScript.CommandHandlerDelegate(ScriptLight));
-            _hobo.Register("joint",    new HoboScript.CommandHandlerDelegate(ScriptJoint));
-            _hobo.Register("skin",     new HoboScript.CommandHandlerDelegate(ScriptSkin));
-            _hobo.Register("instance", new HoboScript.CommandHandlerDelegate(ScriptInstance));
-            _hobo.Register("polygon",  new HoboScript.CommandHandlerDelegate(ScriptPolygon));
+            _hobo.Register("null",     ScriptNull);
+            _hobo.Register("stage",    ScriptStage);
+            _hobo.Register("sky",      ScriptSky);
+            _hobo.Register("camera",   ScriptCamera);
+            _hobo.Register("light",    ScriptLight);
+            _hobo.Register("joint",    ScriptJoint);
+            _hobo.Register("skin",     ScriptSkin);
+            _hobo.Register("instance", ScriptInstance);
+            _hobo.Register("polygon",  ScriptPolygon);
 
         }
 
