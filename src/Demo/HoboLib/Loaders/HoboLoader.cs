@@ -91,15 +91,15 @@ namespace Syvidor.Demo.HoboLib.Loaders
             // The continuation runs however the script task ended and rethrows its fault last.
             // Material collection is awaited first, then the remaining tasks queued by mtllib and
             // polygon commands.
-            var configureAwait = _hobo.ExecuteFileAsync(filename).ContinueWith(Task =>
+            var loadTask = _hobo.ExecuteFileAsync(filename).ContinueWith(scriptTask =>
                 {
                     WaitForMaterialsToLoad();
                     System.Threading.Tasks.Task.WaitAll(_pendingTasks.ToArray());
                     _pendingTasks.Clear();
-                    Task.GetAwaiter().GetResult();
+                    scriptTask.GetAwaiter().GetResult();
                 });
 
-            return configureAwait;
+            return loadTask;
         }
 
         public void Load(String filename)
@@ -198,9 +198,9 @@ namespace Syvidor.Demo.HoboLib.Loaders
 
                 // Materials reach the scene only when this continuation runs; sky and polygon
                 // commands wait for it.
-                var task1 = source.Item1.ContinueWith(Task => CollectMaterials(mtlLoader));
+                var collectTask = source.Item1.ContinueWith(parseTask => CollectMaterials(mtlLoader));
 
-                _pendingMaterialTasks.Add(task1);
+                _pendingMaterialTasks.Add(collectTask);
                 // Item2 is awaited only at the end of LoadAsync, not before materials are used.
                 _pendingTasks.Add(source.Item2);
             }
@@ -216,16 +216,16 @@ namespace Syvidor.Demo.HoboLib.Loaders
         // SCRIPT COMMANDS
         private string ScriptNewTake(HoboScript hobo, string[] args)
         {
-            int weightmode            = StringHelper.ParseInt  (args[1]);
+            int id                    = StringHelper.ParseInt  (args[1]);
             String name = args[2];
             // The remaining arguments are rejoined with single spaces, so "newtake 0 walk fast"
             // names the take "walk fast".
             for (var i=3;i<args.Length;++i)
                 name = name + " " + args[i];
 
-            var take = new Take(name, weightmode);
-            // Weight mode 0 starts the take at weight 1, and any other mode starts it at 0.
-            take.Weight = weightmode == 0 ? 1 : 0;
+            var take = new Take(name, id);
+            // Take 0 starts at weight 1, and any other take starts at 0.
+            take.Weight = id == 0 ? 1 : 0;
             _scene.AddTake(take);
             return null;
         }
