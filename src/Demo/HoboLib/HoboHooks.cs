@@ -74,8 +74,8 @@ namespace Syvidor.Demo.HoboLib
             }
 
             _log?.Message($"[hobo::hook] Registering resource loader of type {typeof(TResourceLoader)}.");
-            var byteModelLoader = loaderFactory();
-            _resourceLoaders.Register(byteModelLoader);
+            var newResourceLoader = loaderFactory();
+            _resourceLoaders.Register(newResourceLoader);
 
             loadedPathsOfOldLoader.ForEach(path => _resourceLoaders.Load(path));
         }

@@ -301,10 +301,10 @@ namespace Syvidor.Demo.HoboLib {
 		/// processed.
 		/// </summary>
 		void PreprocessIBL () {
-			using (var perfproc = new IblPreprocessor (this.Name + " iblpreproc", _iblshaders)) {
-				perfproc.Acquire ();
+			using (var preprocessor = new IblPreprocessor (this.Name + " iblpreproc", _iblshaders)) {
+				preprocessor.Acquire ();
 				foreach (var obj in _objects) {
-					if (obj is SkyObject) (obj as SkyObject).PreprocessIBL (perfproc);
+					if (obj is SkyObject) (obj as SkyObject).PreprocessIBL (preprocessor);
 				}
 			}
 		}
