@@ -20,8 +20,7 @@ namespace Syvidor.Demo.HoboLib.Threads
 
         public void StartNew(Action action)
         {
-            Task temp = _taskfactory.StartNew(action);
-            _tasks.Add(temp);
+            _tasks.Add(_taskfactory.StartNew(action));
         }
 
         /// <summary>
