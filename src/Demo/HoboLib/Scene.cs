@@ -328,7 +328,7 @@ namespace Syvidor.Demo.HoboLib {
 			bgshader.SetUniformI (UniformID.EnvironmentMap, 0);
 			
 			blitshader.Bind ();
-			blitshader.SetUniformI (0, 0);
+			blitshader.SetUniformI (UniformID.ColorSampler, 0);
 			
 			// G-buffer inputs use units 0 to 3. Unit 4 is the shadow map, set per light in
 			// RenderLights.
