@@ -236,63 +236,63 @@ namespace Syvidor.Demo
             NullObject kevinHead = null;
             if (kevinRoot.TryFindChild("Head", out kevinHead))
             {
-                var pelvisHeadSpasselPrimary = new SpasselAnimator(_spasselRandom);
-                pelvisHeadSpasselPrimary.SetTiming(1.0f, 0.25f);
-                pelvisHeadSpasselPrimary.SetSmoothing(0.95f);
-                pelvisHeadSpasselPrimary.SetRange(10.0f, 10.0f, 10.0f, 0.0f, 0.0f, 0.0f);
-                pelvisHeadSpasselPrimary.Attach(kevinHead, true);
-                _kevinSpassels.Add(pelvisHeadSpasselPrimary);
+                var kevinHeadSpasselPrimary = new SpasselAnimator(_spasselRandom);
+                kevinHeadSpasselPrimary.SetTiming(1.0f, 0.25f);
+                kevinHeadSpasselPrimary.SetSmoothing(0.95f);
+                kevinHeadSpasselPrimary.SetRange(10.0f, 10.0f, 10.0f, 0.0f, 0.0f, 0.0f);
+                kevinHeadSpasselPrimary.Attach(kevinHead, true);
+                _kevinSpassels.Add(kevinHeadSpasselPrimary);
 
-                var pelvisHeadSpasselSecondary = new SpasselAnimator(_spasselRandom);
-                pelvisHeadSpasselSecondary.SetTiming(0.5f, 0.25f);
-                pelvisHeadSpasselSecondary.SetSmoothing(0.95f);
-                pelvisHeadSpasselSecondary.SetRange(0.0f, 0.0f, 10.0f, 0.1f, 0.1f, 0.1f);
-                pelvisHeadSpasselSecondary.Attach(kevinHead, true);
-                _kevinSpassels.Add(pelvisHeadSpasselSecondary);
+                var kevinHeadSpasselSecondary = new SpasselAnimator(_spasselRandom);
+                kevinHeadSpasselSecondary.SetTiming(0.5f, 0.25f);
+                kevinHeadSpasselSecondary.SetSmoothing(0.95f);
+                kevinHeadSpasselSecondary.SetRange(0.0f, 0.0f, 10.0f, 0.1f, 0.1f, 0.1f);
+                kevinHeadSpasselSecondary.Attach(kevinHead, true);
+                _kevinSpassels.Add(kevinHeadSpasselSecondary);
             }
 
             NullObject kevinArmL = null;
             if (kevinRoot.TryFindChild("Arm.L", out kevinArmL))
             {
-                var pelvisArmSpassel = new SpasselAnimator(_spasselRandom);
-                pelvisArmSpassel.SetTiming(1.5f, 0.25f);
-                pelvisArmSpassel.SetSmoothing(0.9f);
-                pelvisArmSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.5f, 0.5f, 0.5f);
-                pelvisArmSpassel.Attach(kevinArmL, false);
-                _kevinSpassels.Add(pelvisArmSpassel);
+                var kevinArmSpassel = new SpasselAnimator(_spasselRandom);
+                kevinArmSpassel.SetTiming(1.5f, 0.25f);
+                kevinArmSpassel.SetSmoothing(0.9f);
+                kevinArmSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.5f, 0.5f, 0.5f);
+                kevinArmSpassel.Attach(kevinArmL, false);
+                _kevinSpassels.Add(kevinArmSpassel);
             }
 
             NullObject kevinArmR = null;
             if (kevinRoot.TryFindChild("Arm.R", out kevinArmR))
             {
-                var pelvisArmSpassel = new SpasselAnimator(_spasselRandom);
-                pelvisArmSpassel.SetTiming(1.5f, 0.25f);
-                pelvisArmSpassel.SetSmoothing(0.9f);
-                pelvisArmSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.5f, 0.5f, 0.5f);
-                pelvisArmSpassel.Attach(kevinArmR, false);
-                _kevinSpassels.Add(pelvisArmSpassel);
+                var kevinArmSpassel = new SpasselAnimator(_spasselRandom);
+                kevinArmSpassel.SetTiming(1.5f, 0.25f);
+                kevinArmSpassel.SetSmoothing(0.9f);
+                kevinArmSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.5f, 0.5f, 0.5f);
+                kevinArmSpassel.Attach(kevinArmR, false);
+                _kevinSpassels.Add(kevinArmSpassel);
             }
 
             NullObject kevinLegL = null;
             if (kevinRoot.TryFindChild("Leg.L", out kevinLegL))
             {
-                var pelvisLowerArmSpassel = new SpasselAnimator(_spasselRandom);
-                pelvisLowerArmSpassel.SetTiming(0.3f, 0.1f);
-                pelvisLowerArmSpassel.SetSmoothing(0.9f);
-                pelvisLowerArmSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.2f, 0.2f, 0.2f);
-                pelvisLowerArmSpassel.Attach(kevinLegL, false);
-                _kevinSpassels.Add(pelvisLowerArmSpassel);
+                var kevinLegSpassel = new SpasselAnimator(_spasselRandom);
+                kevinLegSpassel.SetTiming(0.3f, 0.1f);
+                kevinLegSpassel.SetSmoothing(0.9f);
+                kevinLegSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.2f, 0.2f, 0.2f);
+                kevinLegSpassel.Attach(kevinLegL, false);
+                _kevinSpassels.Add(kevinLegSpassel);
             }
 
             NullObject kevinLegR = null;
             if (kevinRoot.TryFindChild("Leg.R", out kevinLegR))
             {
-                var pelvisLowerArmSpassel = new SpasselAnimator(_spasselRandom);
-                pelvisLowerArmSpassel.SetTiming(0.25f, 0.1f);
-                pelvisLowerArmSpassel.SetSmoothing(0.9f);
-                pelvisLowerArmSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.2f, 0.2f, 0.2f);
-                pelvisLowerArmSpassel.Attach(kevinLegR, false);
-                _kevinSpassels.Add(pelvisLowerArmSpassel);
+                var kevinLegSpassel = new SpasselAnimator(_spasselRandom);
+                kevinLegSpassel.SetTiming(0.25f, 0.1f);
+                kevinLegSpassel.SetSmoothing(0.9f);
+                kevinLegSpassel.SetRange(0.0f, 0.0f, 0.0f, 0.2f, 0.2f, 0.2f);
+                kevinLegSpassel.Attach(kevinLegR, false);
+                _kevinSpassels.Add(kevinLegSpassel);
             }
 
         }
