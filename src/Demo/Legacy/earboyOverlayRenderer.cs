@@ -60,10 +60,10 @@ namespace Syvidor.Demo.Legacy
 
         public void Execute(double time)
         {
-            Framebuffer fbo1 = inputs.Get<Framebuffer>(FboName);
+            Framebuffer fboIn = inputs.Get<Framebuffer>(FboName);
             // Without an input framebuffer nothing is drawn and the output pin keeps its previous
             // value.
-            if (fbo1 != null)
+            if (fboIn != null)
             {
                 // Rebuild the target whenever the render resolution changes, discarding the old
                 // one first so its resources are released.
@@ -82,11 +82,11 @@ namespace Syvidor.Demo.Legacy
 
                 // Ratio of the input height to the target height, e.g. a 1080 input into a 2160
                 // target gives 0.5.
-                float zoom = fbo1.height / (float)_fbo.height;
+                float zoom = fboIn.height / (float)_fbo.height;
                 _quad.setParam(0, 1f);
                 _quad.setParam(1, zoom);
                 _quad.setParam(2, 1f);
-                _quad.tex = new[] { fbo1.colorTexture };
+                _quad.tex = new[] { fboIn.colorTexture };
                 _quad.render();
 
                 int video = inputs.Get<int>(VideoName);
