@@ -243,7 +243,7 @@ namespace Syvidor.Demo.HoboLib {
 			// must therefore be added before the first Render.
 			if (_worldmats == null) {
 				_worldmats = new float[_objects.Count * 16];
-				_transforms = new float[_objects.Count * 32];
+				_transforms = new float[_objects.Count * (int)ObjectParameters.Count];
 				_worldmats_buf.SetEmptyFloats (4, _objects.Count * 16);
 				_localmats_buf.SetEmptyFloats(4, _objects.Count * 16);
 			}

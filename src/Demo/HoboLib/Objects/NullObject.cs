@@ -41,7 +41,7 @@ namespace Syvidor.Demo.HoboLib.Objects
         {
             // The array is zero-filled, so Scale starts at 0,0,0 and must be set before the local
             // matrix is useful.
-            _parameters = new float[32];
+            _parameters = new float[(int)ObjectParameters.Count];
             Id = -1;
             ParentId = -1;
             _localMatrix = Mat4.Identity();
@@ -69,8 +69,8 @@ namespace Syvidor.Demo.HoboLib.Objects
         /// </summary>
         public void CopyParametersTo(float[] target)
         {
-            _parameters[0] = ParentId;
-            _parameters.CopyTo(target, Id * 32);
+            _parameters[(int)ObjectParameters.ParentID] = ParentId;
+            _parameters.CopyTo(target, Id * (int)ObjectParameters.Count);
         }
         private void UpdateLocalMatrix()
         {
