@@ -106,7 +106,7 @@ namespace Syvidor.Demo.HoboLib.Loaders
             String line = "";
             // This reads single bytes up to '\n' or the end of the stream. The newline is dropped
             // and each byte becomes one char, so a '\r' would stay in the line.
-            for (; character >= 0 && character != (int)'\n'; character = stream.ReadByte())
+            for (; character >= 0 && character != '\n'; character = stream.ReadByte())
                 line += System.Convert.ToChar(character);
             return line;
         }
