@@ -367,10 +367,6 @@ namespace Syvidor.Daltavia.Stubble
 
         private void UnloadBassFx()
         {
-            // Initialize loaded BASS FX; Shutdown runs this after UnloadStream freed the channels.
-            if (!IsInitialized)
-                return;
-
             if (!BassFx.FreeMe())
                 Error("Unable to unload BASS FX: {0}", Bass.BASS_ErrorGetCode());
         }

@@ -144,7 +144,7 @@ namespace Syvidor.Daltavia.Stubble
             PlatformUserData.time_s = Time;
             if (!processor.RenderDemoFrame())
                 return false;
-            _videoEncoder?.EncodeFrame((int)PlatformUserData.resolution.x, (int)PlatformUserData.resolution.y);
+            _videoEncoder?.EncodeFrame((int)RenderWidth, (int)RenderHeight);
             return true;
         }
 

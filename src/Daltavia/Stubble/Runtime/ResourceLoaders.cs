@@ -63,12 +63,13 @@ namespace Syvidor.Daltavia.Stubble.Runtime
             }
 
             var loading = new TaskCompletionSource<Task<ResourceLoaderResult>>();
+            var loaded = loading.Task.Unwrap();
             _loadingManager.AddLoadingTask(context =>
             {
                 loading.GetTaskFor(() => loader.LoadFromManyAsync(paths, context));
-                return loading.Task.Unwrap();
+                return loaded;
             });
-            return loading.Task.Unwrap();
+            return loaded;
         }
     }
 }
