@@ -82,16 +82,13 @@ namespace Syvidor.Demo
         {
             var stride = 4 * width;
             // A copy, since the caller frees the buffer.
-            Bitmap bmp;
             using (var view = new Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, buffer))
             {
                 // flip it upside down because GL rows start at the bottom; the view, since Mono's
                 // GDI+ leaves a copy made with new Bitmap(image) unflipped
                 view.RotateFlip(RotateFlipType.RotateNoneFlipY);
-                bmp = new Bitmap(view);
+                return new Bitmap(view);
             }
-
-            return bmp;
         }
 
         private static string GetNextScreenShotPath()

@@ -42,9 +42,9 @@ local generator, logger, f12
 local clock, last_time, next_log = 0, 0, 0
 
 function stubble.get_export_settings()
-  -- Three resources (scene, music, data); 35 files are read in all (the scene's shaders, meshes
+  -- Three resources (scene, music, data); 34 files are read in all (the scene's shaders, meshes
   -- and textures included).
-  return { use_loading_manager = true, num_resources = 3, num_resource_files = 35 }
+  return { use_loading_manager = true, num_resources = 3, num_resource_files = 34 }
 end
 
 function stubble.load_resources()
@@ -141,7 +141,6 @@ function stubble.prepare_demo_run()
   logger = stubble.create_node('Syvidor.Demo.SimpleLogger')
   generator.set_input('numeric', settings.numeric)
   f12 = KeyTracker.__new(KEY_F12)
-  last_time = 0
 end
 
 -- Attaches the animators once the scene is acquired (its objects know their children then).
@@ -254,7 +253,6 @@ function stubble.run_frame()
   if takes == nil then
     if not poll_scene() then
       draw_loading_bar(1)
-      last_time = platform.time_s
       return true
     end
     setup_animators()

@@ -81,6 +81,8 @@ namespace Syvidor.Demo.HoboLib.Loaders
             sw.WriteLine("255");
             sw.WriteLine("");
 
+            // Byte data is in LoadBitmap's BGRA order, float data in RGB order.
+            int blueOffset = img.ByteData != null ? 0 : 2;
             for (int y = 0; y < img.Height; ++y)
             {
                 String rowStr = "";
@@ -88,10 +90,10 @@ namespace Syvidor.Demo.HoboLib.Loaders
                 {
                     // Pixel (x, y) starts at (y*Width + x)*Channels. Only the first three bytes
                     // are written and any fourth channel is ignored, so Channels must be at least
-                    // 3. Byte data is in LoadBitmap's BGRA order, float data in RGB order.
-                    byte b = bytes[(y * img.Width + x) * img.Channels + (img.ByteData != null ? 0 : 2)];
+                    // 3.
+                    byte b = bytes[(y * img.Width + x) * img.Channels + blueOffset];
                     byte g = bytes[(y * img.Width + x) * img.Channels + 1];
-                    byte r = bytes[(y * img.Width + x) * img.Channels + (img.ByteData != null ? 2 : 0)];
+                    byte r = bytes[(y * img.Width + x) * img.Channels + 2 - blueOffset];
                     rowStr = rowStr + r + " " + g + " " + b + "  ";
                 }
                 sw.WriteLine(rowStr);
