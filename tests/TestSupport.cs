@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Syvidor.Daltavia.Stubble;
+using Syvidor.Daltavia.Stubble.InteropTypes;
+using Syvidor.Daltavia.Stubble.Loading;
 using Xunit;
 
 // The player is a singleton and the loaders resolve paths against the current directory.
@@ -60,6 +62,11 @@ namespace Syvidor.Tests
         public static string InBin(string name) => System.IO.Path.Combine(BinDirectory, name);
 
         /// <summary>
+        /// A path in the repository, which holds bin/.
+        /// </summary>
+        public static string InRepository(string path) => System.IO.Path.GetFullPath(System.IO.Path.Combine(BinDirectory, "..", path));
+
+        /// <summary>
         /// Runs the player as its users do, on the X display the tests run under.
         /// </summary>
         public static (int exitCode, string output) RunPlayer(params string[] args)
@@ -106,12 +113,6 @@ namespace Syvidor.Tests
             }
         }
     }
-}
-
-namespace Syvidor.Tests
-{
-    using Syvidor.Daltavia.Stubble.InteropTypes;
-    using Syvidor.Daltavia.Stubble.Loading;
 
     /// <summary>
     /// The player without a window: a test runs its frames with RunFrame.
@@ -129,14 +130,17 @@ namespace Syvidor.Tests
         /// <summary>
         /// Plays the demo in the folder to its end, with the folder as the current directory.
         /// </summary>
-        public static void Play(TempFolder demo, ILog log, string scriptsPath = null)
+        public static void Play(TempFolder demo, ILog log, string scriptsPath = null, Action<DemoPlayer> prepare = null)
         {
             using (new CurrentDirectoryScope(demo.Path))
             using (var player = Create(demo, log, scriptsPath))
-            using (var processor = player.CreateProcessor())
             {
-                while (player.RunFrame(processor))
+                prepare?.Invoke(player);
+                using (var processor = player.CreateProcessor())
                 {
+                    while (player.RunFrame(processor))
+                    {
+                    }
                 }
             }
         }

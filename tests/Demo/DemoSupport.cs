@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Text;
 using System.Threading.Tasks;
 using Syvidor.Daltavia.Stubble.Loading;
 
@@ -11,6 +14,13 @@ namespace Syvidor.Tests.Demo
 {
     internal static class DemoSupport
     {
+        /// <summary>
+        /// A flat (not run-length encoded) Radiance .hdr file of RGBE pixels, top row first.
+        /// </summary>
+        public static byte[] Hdr(int width, int height, IEnumerable<byte> pixels) =>
+            Encoding.ASCII.GetBytes($"#?RADIANCE\n# made by a test\nFORMAT=32-bit_rle_rgbe\n\n-Y {height} +X {width}\n")
+                .Concat(pixels).ToArray();
+
         /// <summary>
         /// Runs the load inside a loading task, as the HoboLib loaders expect, and rethrows what it threw.
         /// </summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Syvidor.Demo.HoboLib;
 using Syvidor.Demo.HoboLib.Loaders;
 using Xunit;
@@ -10,10 +9,6 @@ namespace Syvidor.Tests.Demo
 {
     public class HdrReaderTests
     {
-        private static byte[] Hdr(int width, int height, IEnumerable<byte> pixels) =>
-            Encoding.ASCII.GetBytes($"#?RADIANCE\n# made by a test\nFORMAT=32-bit_rle_rgbe\n\n-Y {height} +X {width}\n")
-                .Concat(pixels).ToArray();
-
         private static Image Read(byte[] hdr)
         {
             using (var folder = new TempFolder())
@@ -28,7 +23,7 @@ namespace Syvidor.Tests.Demo
         [Fact]
         public void FlatPixelsDecodeTopRowFirst()
         {
-            var image = Read(Hdr(3, 2, new byte[]
+            var image = Read(DemoSupport.Hdr(3, 2, new byte[]
             {
                 128, 0, 0, 129,   0, 128, 0, 130,   0, 0, 64, 129,
                 200, 200, 200, 0,   64, 64, 64, 128,   1, 2, 3, 136,
@@ -51,7 +46,7 @@ namespace Syvidor.Tests.Demo
                 pixels.AddRange(new byte[] { 128 + 8, 0, 128 + 8, exponent });
             }
 
-            var image = Read(Hdr(8, 2, pixels));
+            var image = Read(DemoSupport.Hdr(8, 2, pixels));
 
             var expected = Enumerable.Range(0, 2).SelectMany(y => Enumerable.Range(0, 8)
                 .SelectMany(x => new[] { 1f, x / 8f, 0 }.Select(c => c * (y + 1))));
@@ -83,7 +78,7 @@ namespace Syvidor.Tests.Demo
         {
             var pixels = Enumerable.Range(0, 16).SelectMany(i => new byte[] { (byte)(8 * i), 0, 128, 128 });
 
-            var image = Read(Hdr(8, 2, pixels));
+            var image = Read(DemoSupport.Hdr(8, 2, pixels));
 
             var expected = Enumerable.Range(0, 16).SelectMany(i => new[] { i / 32f, 0, 0.5f });
             Assert.Equal(expected, image.FloatData);

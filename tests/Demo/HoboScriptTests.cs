@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Syvidor.Daltavia.Stubble;
 using Syvidor.Demo.HoboLib;
 using Syvidor.Demo.HoboLib.Loaders;
@@ -45,7 +44,7 @@ namespace Syvidor.Tests.Demo
         public void LightOptionsAfterShadowSoftAreRead()
         {
             using (var folder = new TempFolder(("scene.hobo", "o light\nlight omni shadow soft 256 color 1 0 0 brightness 160 falloff inversesquare 20\n")))
-            using (new CurrentDirectoryScope(Path.Combine(Build.BinDirectory, "..", "src", "Demo")))
+            using (new CurrentDirectoryScope(Build.InRepository("src/Demo")))
             {
                 Light light = null;
                 DemoSupport.Load(context =>
@@ -63,7 +62,7 @@ namespace Syvidor.Tests.Demo
         public void AFailingSceneScriptFailsItsAsyncLoad()
         {
             using (var folder = new TempFolder(("scene.hobo", "o light\nlight omni color 1\n")))
-            using (new CurrentDirectoryScope(Path.Combine(Build.BinDirectory, "..", "src", "Demo")))
+            using (new CurrentDirectoryScope(Build.InRepository("src/Demo")))
             {
                 var error = Assert.Throws<System.InvalidOperationException>(() => DemoSupport.Load(context =>
                     new HoboLoader(context, new TextureLoader()).LoadAsync(folder["scene.hobo"]).GetAwaiter().GetResult()));

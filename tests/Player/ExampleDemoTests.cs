@@ -13,7 +13,7 @@ namespace Syvidor.Tests.Player
         [Fact]
         public void ExampleDemoRendersItsSceneAndRunsItsNodes()
         {
-            var demoPath = Path.GetFullPath(Path.Combine(Build.BinDirectory, "..", "src", "Demo"));
+            var demoPath = Build.InRepository("src/Demo");
             using (var video = new TempFolder())
             {
                 var (exitCode, output) = Build.RunPlayer(demoPath, "--video", video.Path, "--fps", "10");

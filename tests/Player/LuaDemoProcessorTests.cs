@@ -68,7 +68,7 @@ end")))
             Assert.Contains("missing false", lines);
             Assert.Contains("calls 3, value 7", lines);
         }
-   
+
         [Fact]
         public void LegacyExportWithoutItsLoaderIsRefused()
         {

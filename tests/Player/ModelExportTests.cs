@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using Syvidor.Daltavia.Stubble;
 using Syvidor.Daltavia.Stubble.Runtime;
@@ -14,7 +13,7 @@ namespace Syvidor.Tests.Player
         [Fact]
         public void ExampleGraphsPlayTheirSequences()
         {
-            var example = Path.GetFullPath(Path.Combine(Build.BinDirectory, "..", "examples", "graphs"));
+            var example = Build.InRepository("examples/graphs");
 
             var (exitCode, output) = Build.RunPlayer(example);
 

@@ -62,10 +62,10 @@ namespace Syvidor.Tests.Player
             _folder.Dispose();
         }
 
-        private static GraphModel Graph(string name, int nodes, params FrameStepModel[] steps) => new GraphModel
+        private static GraphModel Graph(string name, string nodeType, int nodes, params FrameStepModel[] steps) => new GraphModel
         {
             Name = name,
-            Nodes = Enumerable.Range(0, nodes).Select(i => new NodeModel { Name = "n" + i, Type = name == "short" ? "Suspendable" : "PassNode" }).ToArray(),
+            Nodes = Enumerable.Range(0, nodes).Select(i => new NodeModel { Name = "n" + i, Type = nodeType }).ToArray(),
             FrameSteps = steps,
         };
 
@@ -82,7 +82,7 @@ namespace Syvidor.Tests.Player
         [Fact]
         public void PatternRowsFollowTheBeatAndWrap()
         {
-            var graph = Graph("g", 1, Step(FrameStepType.Execute, 0));
+            var graph = Graph("g", "PassNode", 1, Step(FrameStepType.Execute, 0));
             graph.Patterns = new[]
             {
                 new PatternModel
@@ -120,7 +120,7 @@ namespace Syvidor.Tests.Player
         [Fact]
         public void CallbacksSetPinsBeforeTheStepsRunInOrder()
         {
-            var runner = Runner(Graph("g", 2,
+            var runner = Runner(Graph("g", "PassNode", 2,
                 Step(FrameStepType.Execute, 0), Step(FrameStepType.GetData, 0), Step(FrameStepType.SetData, 1), Step(FrameStepType.Execute, 1)));
             _graphEvents.RegisterCallbackFor("g", ExecutionPhase.AfterNodeAnimation, context => context.SetPinValue("n0", "value", context.Time * 10));
 
@@ -149,7 +149,7 @@ namespace Syvidor.Tests.Player
         [Fact]
         public void ItemsRunFromTheirStartUntilBeforeTheirEndAndEndingGraphsSuspendOnce()
         {
-            var runners = new[] { Runner(Graph("short", 1, Step(FrameStepType.Execute, 0))), Runner(Graph("long", 1, Step(FrameStepType.Execute, 0))) };
+            var runners = new[] { Runner(Graph("short", "Suspendable", 1, Step(FrameStepType.Execute, 0))), Runner(Graph("long", "PassNode", 1, Step(FrameStepType.Execute, 0))) };
             var events = new LifeCycleEvents(_log);
             events.AddHook(new ObjectActivator(_log, _log, _player.ResourceLoaders).Instantiate(typeof(HoboHooks)));
             var sequence = new SequenceRunner(new SequenceModel

@@ -2,8 +2,8 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
+using Syvidor.Tests.Demo;
 using Xunit;
 
 namespace Syvidor.Tests.Player
@@ -128,8 +128,7 @@ end")))
                     bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
                     demo.Write("images/colour.png", png.ToArray());
                 }
-                var hdr = Encoding.ASCII.GetBytes("#?RADIANCE\nFORMAT=32-bit_rle_rgbe\n\n-Y 1 +X 2\n").Concat(new byte[] { 128, 128, 128, 129, 64, 64, 64, 128 });
-                demo.Write("images/sky.hdr", hdr.ToArray());
+                demo.Write("images/sky.hdr", DemoSupport.Hdr(2, 1, new byte[] { 128, 128, 128, 129, 64, 64, 64, 128 }));
 
                 var (exitCode, output) = Build.RunPlayer(demo.Path);
 

@@ -79,21 +79,13 @@ function stubble.run_frame()
   print(generator:get_output('output') .. ' / ' .. tostring(graph.lua.inputs.numeric.value))
   return false
 end")))
-            using (new Daltavia.Stubble.CurrentDirectoryScope(demo.Path))
-            using (var player = InProcessPlayer.Create(demo, _log, Build.InBin("Syvidor.Demo.dll")))
             {
-                player.GraphEvents.RegisterCallbackFor("g", ExecutionPhase.AfterNodeAnimation, context =>
-                {
-                    context.SetPinValue("generator", "numeric", 5);
-                    context.SetPinValue("lua", "numeric", "five");
-                });
-
-                using (var processor = player.CreateProcessor())
-                {
-                    while (player.RunFrame(processor))
+                InProcessPlayer.Play(demo, _log, Build.InBin("Syvidor.Demo.dll"), player =>
+                    player.GraphEvents.RegisterCallbackFor("g", ExecutionPhase.AfterNodeAnimation, context =>
                     {
-                    }
-                }
+                        context.SetPinValue("generator", "numeric", 5);
+                        context.SetPinValue("lua", "numeric", "five");
+                    }));
             }
 
             Assert.Contains(_log.Lines, line => line.EndsWith("and number 5. / five"));

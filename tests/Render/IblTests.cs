@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using OpenGL;
 using Syvidor.Demo.HoboLib;
 using Syvidor.Demo.HoboLib.Gpu;
@@ -25,9 +24,7 @@ namespace Syvidor.Tests.Render
         /// A 32x16 flat .hdr: the upper half of the sky radiance Top, the lower half Bottom.
         /// </summary>
         internal static byte[] HalfAndHalfSky() =>
-            Encoding.ASCII.GetBytes("#?RADIANCE\nFORMAT=32-bit_rle_rgbe\n\n-Y 16 +X 32\n")
-                .Concat(Enumerable.Range(0, 32 * 16).SelectMany(i => i < 32 * 8 ? new byte[] { 128, 64, 32, 130 } : new byte[] { 128, 128, 128, 128 }))
-                .ToArray();
+            DemoSupport.Hdr(32, 16, Enumerable.Range(0, 32 * 16).SelectMany(i => i < 32 * 8 ? new byte[] { 128, 64, 32, 130 } : new byte[] { 128, 128, 128, 128 }));
 
         internal static void AssertColour(float[] expected, Pixels pixels, int x, int y, double tolerance)
         {
@@ -46,7 +43,7 @@ namespace Syvidor.Tests.Render
             using (var folder = new TempFolder())
             {
                 folder.Write("sky.hdr", HalfAndHalfSky());
-                var shd = Path.Combine(Build.BinDirectory, "..", "src/Demo/HoboLib/Shaders/ibl_preprocess.shd");
+                var shd = Build.InRepository("src/Demo/HoboLib/Shaders/ibl_preprocess.shd");
                 DemoSupport.Load(context =>
                 {
                     new ImageLoader(context).Load(folder["sky.hdr"], image);

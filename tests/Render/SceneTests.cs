@@ -60,7 +60,7 @@ namespace Syvidor.Tests.Render
                 return _rendered;
             using (var folder = new TempFolder(("scene.hobo", Hobo), ("scene.mtl", Mtl), ("quad.obj", Obj)))
             {
-                var hoboLib = Path.Combine(Build.BinDirectory, "..", "src/Demo/HoboLib");
+                var hoboLib = Build.InRepository("src/Demo/HoboLib");
                 foreach (var file in Directory.GetFiles(hoboLib, "*", SearchOption.AllDirectories))
                     if (file.Contains("/Shaders/") || file.Contains("/Textures/"))
                         folder.Write("HoboLib" + file.Substring(hoboLib.Length), File.ReadAllBytes(file));
